@@ -130,15 +130,13 @@ namespace Zebra.Sdk.Graphics.Internal
                 rgbArray = new int[offset + (height * scanSize)];
             }
 
-            int srcOffset = 0;
+            int srcOffset = offset;
             int destOffset = offset;
 
             for (int y = startY; y < startY + height; y++)
             {
                 for (int x = startX; x < startX + width; x++)
                 {
-                    // The first row is written from index 0, not from the offset. Only later rows
-                    // are shifted by the offset.
                     rgbArray[srcOffset++] = ((Bitmap)image).GetPixel(x, y).ToArgb();
                 }
 
