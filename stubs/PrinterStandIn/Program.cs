@@ -1,0 +1,37 @@
+// Stands in for the printer device: runs the stand-in printer until Ctrl+C.
+namespace PrinterStandIn
+{
+    /// <summary>
+    /// <c>PrinterStandIn [--raw-port N] [--status-port N] [--settings FILE]</c>: listens on 127.0.0.1
+    /// (ports 9100 and 9200 unless given; 0 takes a free port) and prints what it receives.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            int rawPort = 9100;
+            int statusPort = 9200;
+            string settings = PrinterState.DefaultSettingsFile;
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                switch (args[i])
+                {
+                    case "--raw-port": rawPort = int.Parse(args[i + 1]); break;
+                    case "--status-port": statusPort = int.Parse(args[i + 1]); break;
+                    case "--settings": settings = args[i + 1]; break;
+                    default:
+                        Console.Error.WriteLine("usage: PrinterStandIn [--raw-port N] [--status-port N] [--settings FILE]");
+                        return 2;
+                }
+            }
+
+            using ManualResetEventSlim done = new ManualResetEventSlim();
+            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; done.Set(); };
+            using StandInPrinter printer = new StandInPrinter(PrinterState.Load(settings), Console.Out);
+            printer.Start(rawPort, statusPort);
+            Console.WriteLine($"Printer stand-in on 127.0.0.1: raw port {printer.RawPort}, status port {printer.StatusPort} (Ctrl+C stops)");
+            done.Wait();
+            return 0;
+        }
+    }
+}
