@@ -17,7 +17,9 @@ namespace Zebra.Sdk.Tests
 
         static CommTests()
         {
-            // The types and order ConnectionBuilder.InitializeClasses registers on every OS.
+            // A claimant that never opens, ahead of the types and order ConnectionBuilder.InitializeClasses
+            // registers on every OS.
+            ConnectionBuilderInternal.AddConnectionType(typeof(ClaimsOnceConnection));
             ConnectionBuilderInternal.AddConnectionType(typeof(MultichannelTcpConnection));
             ConnectionBuilderInternal.AddConnectionType(typeof(TcpConnection));
             ConnectionBuilderInternal.AddConnectionType(typeof(TcpStatusConnection));
@@ -59,7 +61,6 @@ namespace Zebra.Sdk.Tests
         {
             string description = "127.0.0.1:" + printer.RawPort;
             ClaimsOnceConnection.Claimed = description;
-            ConnectionBuilderInternal.AddConnectionType(typeof(ClaimsOnceConnection));
 
             Connection connection = ConnectionBuilderInternal.Build(description);
 
