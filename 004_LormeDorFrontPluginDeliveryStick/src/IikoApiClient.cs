@@ -171,8 +171,7 @@ namespace LormeDor.Front.Plugin.DeliveryStick
         {
             var newCookie = new System.Net.Cookie("key", _authorizationKey)
             {
-                Domain = _client.BaseAddress.Host,
-                Secure = true
+                Domain = _client.BaseAddress.Host
             };
 
             _clientHandler.CookieContainer.Add(newCookie);

@@ -1,0 +1,47 @@
+// Stand-in for the restaurant back-office REST server (it can't be had here): start it on
+// 127.0.0.1 and point the plug-in's IikoAddresServer setting at it.
+using System;
+using System.IO;
+using System.Threading;
+
+namespace BackOfficeStandIn
+{
+    /// <summary>
+    /// Starts the stand-in: --port N (8080), --login L (admin), --password P (admin),
+    /// --entities FILE (entities.json beside the program); runs until stopped (Ctrl+C).
+    /// </summary>
+    public static class Program
+    {
+        /// <summary>
+        /// Entry point.
+        /// </summary>
+        public static int Main(string[] args)
+        {
+            var port = 8080;
+            var login = "admin";
+            var password = "admin";
+            var entities = Path.Combine(AppContext.BaseDirectory, "entities.json");
+            for (var i = 0; i + 1 < args.Length; i += 2)
+            {
+                switch (args[i])
+                {
+                    case "--port": port = int.Parse(args[i + 1]); break;
+                    case "--login": login = args[i + 1]; break;
+                    case "--password": password = args[i + 1]; break;
+                    case "--entities": entities = args[i + 1]; break;
+                    default:
+                        Console.Error.WriteLine("unknown option " + args[i]);
+                        return 2;
+                }
+            }
+
+            using (var server = new BackOfficeServer(login, password, BackOfficeServer.LoadEntities(entities), Console.Out))
+            {
+                server.Start(port);
+                Console.WriteLine($"Back-office stand-in on {server.BaseAddress} (login {login}); Ctrl+C stops it.");
+                Thread.Sleep(Timeout.Infinite);
+            }
+            return 0;
+        }
+    }
+}
