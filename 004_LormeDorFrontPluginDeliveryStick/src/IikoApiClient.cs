@@ -171,7 +171,8 @@ namespace LormeDor.Front.Plugin.DeliveryStick
         {
             var newCookie = new System.Net.Cookie("key", _authorizationKey)
             {
-                Domain = _client.BaseAddress.Host
+                Domain = _client.BaseAddress.Host,
+                Secure = true
             };
 
             _clientHandler.CookieContainer.Add(newCookie);

@@ -8,12 +8,18 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Unicode;
 using System.Threading.Tasks;
+using System.Web;
 using System.Xml.Linq;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
 
 namespace BackOfficeStandIn
 {
@@ -39,7 +45,7 @@ namespace BackOfficeStandIn
     }
 
     /// <summary>
-    /// The back-office stand-in: an HTTP server on 127.0.0.1.
+    /// The back-office stand-in: an HTTPS server on 127.0.0.1.
     /// </summary>
     public sealed class BackOfficeServer : IDisposable
     {
@@ -56,7 +62,7 @@ namespace BackOfficeStandIn
         private readonly TextWriter _log;
         private readonly HashSet<string> _keys = new HashSet<string>();
         private readonly List<Document> _documents = new List<Document>();
-        private HttpListener _listener;
+        private WebApplication _app;
 
         /// <summary>
         /// A server that accepts that login and password and lists those entities; requests are
@@ -84,15 +90,19 @@ namespace BackOfficeStandIn
         }
 
         /// <summary>
-        /// Starts listening on 127.0.0.1 at that port.
+        /// Starts listening with TLS on 127.0.0.1 at that port, showing that certificate (which
+        /// needs its private key).
         /// </summary>
-        public void Start(int port)
+        public void Start(int port, X509Certificate2 certificate)
         {
-            BaseAddress = $"http://127.0.0.1:{port}/";
-            _listener = new HttpListener();
-            _listener.Prefixes.Add(BaseAddress);
-            _listener.Start();
-            Task.Run(Serve);
+            BaseAddress = $"https://127.0.0.1:{port}/";
+            var builder = WebApplication.CreateSlimBuilder();
+            builder.Logging.ClearProviders();
+            builder.WebHost.UseKestrel(options =>
+                options.Listen(IPAddress.Loopback, port, listen => listen.UseHttps(certificate)));
+            _app = builder.Build();
+            _app.Run(Serve);
+            _app.StartAsync().GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -100,39 +110,40 @@ namespace BackOfficeStandIn
         /// </summary>
         public void Dispose()
         {
-            _listener?.Close();
-        }
-
-        private async Task Serve()
-        {
-            while (_listener.IsListening)
+            if (_app != null)
             {
-                HttpListenerContext context;
-                try
-                {
-                    context = await _listener.GetContextAsync();
-                }
-                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
-                {
-                    return;
-                }
-
-                // One request at a time, so the state needs no lock.
-                var (status, contentType, body) = Answer(context.Request);
-                _log.WriteLine($"{context.Request.HttpMethod} {context.Request.Url.AbsolutePath} -> {status} {body.Length} chars");
-                var bytes = Encoding.UTF8.GetBytes(body);
-                context.Response.StatusCode = status;
-                context.Response.ContentType = contentType + "; charset=utf-8";
-                context.Response.ContentLength64 = bytes.Length;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                _app.StopAsync().GetAwaiter().GetResult();
+                _app.DisposeAsync().AsTask().GetAwaiter().GetResult();
             }
         }
 
-        private (int, string, string) Answer(HttpListenerRequest request)
+        private async Task Serve(HttpContext context)
         {
-            var query = request.QueryString;
-            switch (request.Url.AbsolutePath)
+            string requestBody;
+            using (var reader = new StreamReader(context.Request.Body, Encoding.UTF8))
+            {
+                requestBody = await reader.ReadToEndAsync();
+            }
+
+            // One request at a time, so the state is only touched under this lock.
+            (int, string, string) answer;
+            lock (_keys)
+            {
+                answer = Answer(context.Request, requestBody);
+            }
+            var (status, contentType, body) = answer;
+            _log.WriteLine($"{context.Request.Method} {context.Request.Path} -> {status} {body.Length} chars");
+            var bytes = Encoding.UTF8.GetBytes(body);
+            context.Response.StatusCode = status;
+            context.Response.ContentType = contentType + "; charset=utf-8";
+            context.Response.ContentLength = bytes.Length;
+            await context.Response.Body.WriteAsync(bytes, 0, bytes.Length);
+        }
+
+        private (int, string, string) Answer(HttpRequest request, string requestBody)
+        {
+            var query = HttpUtility.ParseQueryString(request.QueryString.Value ?? "");
+            switch (request.Path.Value)
             {
                 case "/resto/api/auth":
                     if (query["login"] != _login || query["pass"] != _password)
@@ -147,13 +158,13 @@ namespace BackOfficeStandIn
                     return _keys.Remove(query["key"] ?? "") ? (200, Text, "") : (401, Text, "Unknown key");
             }
 
-            var sessionKey = query["key"] ?? request.Cookies["key"]?.Value;
+            var sessionKey = query["key"] ?? request.Cookies["key"];
             if (sessionKey == null || !_keys.Contains(sessionKey))
             {
                 return (401, Text, "Token is expired or invalid");
             }
 
-            switch (request.Url.AbsolutePath)
+            switch (request.Path.Value)
             {
                 case "/resto/api/v2/entities/list":
                     var list = _entities
@@ -161,13 +172,8 @@ namespace BackOfficeStandIn
                         .Select(e => new { id = e.Id, rootType = e.RootType, name = e.Name, deleted = false });
                     return (200, "application/json", JsonSerializer.Serialize(list, Json));
 
-                case "/resto/api/documents/import/productionDocument" when request.HttpMethod == "POST":
-                    string xml;
-                    using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
-                    {
-                        xml = reader.ReadToEnd();
-                    }
-                    return (200, "application/xml", Import(xml).ToString());
+                case "/resto/api/documents/import/productionDocument" when request.Method == "POST":
+                    return (200, "application/xml", Import(requestBody).ToString());
 
                 case "/resto/api/reports/storeOperations":
                     return Report(query["dateFrom"], query["dateTo"], query["documentType"]);

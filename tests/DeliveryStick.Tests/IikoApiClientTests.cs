@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using BackOfficeStandIn;
 using LormeDor.Front.Plugin.DeliveryStick;
 using LormeDor.Front.Plugin.DeliveryStick.Models;
@@ -10,7 +11,8 @@ using Xunit;
 namespace DeliveryStick.Tests
 {
     /// <summary>
-    /// IikoApiClient against the back-office stand-in on 127.0.0.1, with the settings pointing at it.
+    /// IikoApiClient against the back-office stand-in over HTTPS on 127.0.0.1, with the settings
+    /// pointing at it; the certificate and its trusted CA come from make-cert.sh.
     /// </summary>
     public sealed class IikoApiClientTests : IDisposable
     {
@@ -21,6 +23,12 @@ namespace DeliveryStick.Tests
         public IikoApiClientTests()
         {
             TestHost.Install();
+            var certs = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "certs"));
+            if (!File.Exists(Path.Combine(certs, "server.pem")) || !File.Exists(Path.Combine(certs, "server.key")))
+            {
+                throw new FileNotFoundException(
+                    $"No certificate for the back-office stand-in in {certs}: run stubs/BackOfficeStandIn/make-cert.sh as root first.");
+            }
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -30,7 +38,8 @@ namespace DeliveryStick.Tests
                 new Entity { Id = Guid.NewGuid(), RootType = "Account", Name = "Кухня" },
                 new Entity { Id = Guid.NewGuid(), RootType = "MeasureUnit", Name = "кг" }
             }, TextWriter.Null);
-            _server.Start(port);
+            _server.Start(port, X509Certificate2.CreateFromPemFile(
+                Path.Combine(certs, "server.pem"), Path.Combine(certs, "server.key")));
             Configuration.Default.IikoAddresServer = _server.BaseAddress;
             Configuration.Default.IikoLogin = "cook";
             Configuration.Default.IikoPassword = "secret";
