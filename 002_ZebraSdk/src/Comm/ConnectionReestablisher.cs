@@ -3,11 +3,11 @@ namespace Zebra.Sdk.Comm
     /// <summary>
     /// Reconnects to a device once it comes back after a restart.
     /// </summary>
-    /// <remarks>
-    /// <c>ReestablishConnection(PrinterReconnectionHandler)</c>, which the reestablishers implement,
-    /// joins this interface with the printer layer that defines its handler.
-    /// </remarks>
     public interface ConnectionReestablisher
     {
+        /// <summary>
+        /// Waits for the printer to come back and tells <paramref name="handler"/> about it.
+        /// </summary>
+        void ReestablishConnection(Zebra.Sdk.Printer.PrinterReconnectionHandler handler);
     }
 }

@@ -3,11 +3,21 @@ namespace Zebra.Sdk.Printer
     /// <summary>
     /// The control language a printer is set to.
     /// </summary>
-    /// <remarks>
-    /// No line names a language yet; the values come with the printer factory that reads the
-    /// language from the printer.
-    /// </remarks>
     public enum PrinterLanguage
     {
+        /// <summary>
+        /// Zebra Programming Language.
+        /// </summary>
+        ZPL,
+
+        /// <summary>
+        /// CPCL, the language of mobile printers.
+        /// </summary>
+        CPCL,
+
+        /// <summary>
+        /// Line print mode: text lines printed as received.
+        /// </summary>
+        LINE_PRINT,
     }
 }

@@ -38,6 +38,11 @@ namespace Zebra.Sdk.Comm.Internal
         }
 
         /// <summary>
+        /// Waits for the printer to come back and tells <paramref name="handler"/> about it.
+        /// </summary>
+        public abstract void ReestablishConnection(PrinterReconnectionHandler handler);
+
+        /// <summary>
         /// Throws once more than the threshold time has passed since <see cref="startTime"/>.
         /// </summary>
         /// <exception cref="TimeoutException">If the threshold time has passed.</exception>

@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+using Zebra.Sdk.Comm;
+using Zebra.Sdk.Printer.Internal;
+
+namespace Zebra.Sdk.Printer
+{
+    /// <summary>
+    /// One-call printer operations for the command-line tool. Each takes a connection string (see
+    /// <see cref="ConnectionBuilder.Build"/>), opens its own connection and closes it before returning.
+    /// </summary>
+    /// <exception cref="ConnectionException">Every method throws it when the connection cannot be
+    /// built or opened, or the I/O fails.</exception>
+    public static class PrinterUtil
+    {
+        /// <summary>
+        /// Sends <paramref name="contents"/> in the transfer <paramref name="encoding"/> (a name such
+        /// as "utf-8" or "ASCII").
+        /// </summary>
+        public static void SendContents(string connectionString, string contents, string encoding)
+        {
+            byte[] data = Encoding.GetEncoding(encoding).GetBytes(contents);
+            Run(connectionString, connection => connection.Write(data));
+        }
+
+        /// <summary>
+        /// Sends the text read from <paramref name="contents"/> (UTF-8 unless it starts with another
+        /// byte order mark) in the transfer <paramref name="encoding"/>; disposes the stream.
+        /// </summary>
+        public static void SendContents(string connectionString, Stream contents, string encoding)
+        {
+            string text;
+            using (StreamReader reader = new StreamReader(contents))
+            {
+                text = reader.ReadToEnd();
+            }
+            SendContents(connectionString, text, encoding);
+        }
+
+        /// <summary>
+        /// Returns the printer's TCP port table, which it gives from its "ip.netstat" setting, one
+        /// "tcp PORT REMOTE_ADDRESS:REMOTE_PORT STATE" line each.
+        /// </summary>
+        public static List<TcpPortStatus> GetPortStatus(string connectionString)
+        {
+            string table = Query(connectionString, connection => SGD.DO("ip.netstat", "", connection));
+            List<TcpPortStatus> ports = new List<TcpPortStatus>();
+            foreach (Match line in Regex.Matches(table, "^\\s*tcp\\s+(\\S+)\\s+(\\S+):(\\S+)\\s+(\\S+)", RegexOptions.Multiline | RegexOptions.IgnoreCase))
+            {
+                ports.Add(new TcpPortStatus(line.Groups[1].Value, line.Groups[2].Value, line.Groups[3].Value, line.Groups[4].Value));
+            }
+            return ports;
+        }
+
+        /// <summary>
+        /// Returns the printer's host status, one "name: value" line each.
+        /// </summary>
+        public static List<string> GetPrinterStatus(string connectionString)
+        {
+            return Query(connectionString, connection => HostStatus.Read(connection).Lines());
+        }
+
+        /// <summary>
+        /// Returns the printer's label counters, one "name: value" line each.
+        /// </summary>
+        /// <exception cref="ConnectionException">Also when the printer does not answer.</exception>
+        public static List<string> GetOdometerStatus(string connectionString)
+        {
+            return Query(connectionString, connection => new List<string>
+            {
+                "Total label count: " + GetAnswered("odometer.total_label_count", connection),
+                "User label count: " + GetAnswered("odometer.user_label_count", connection),
+            });
+        }
+
+        /// <summary>
+        /// Returns "Ready to print", or "Not ready to print:" followed by the faults.
+        /// </summary>
+        public static string QuickStatus(string connectionString)
+        {
+            List<string> faults = Query(connectionString, connection => HostStatus.Read(connection).Faults());
+            return faults.Count == 0 ? "Ready to print" : "Not ready to print: " + string.Join(", ", faults);
+        }
+
+        /// <summary>
+        /// Prints the configuration label (~WC).
+        /// </summary>
+        public static void PrintConfigLabel(string connectionString)
+        {
+            SendContents(connectionString, "~WC", "utf-8");
+        }
+
+        /// <summary>
+        /// Prints the listing of the files on every drive (^WD).
+        /// </summary>
+        public static void PrintDirectoryLabel(string connectionString)
+        {
+            SendContents(connectionString, "^XA^WD*:*.*^XZ", "utf-8");
+        }
+
+        /// <summary>
+        /// Prints the network configuration label (~WL).
+        /// </summary>
+        public static void PrintNetworkConfigLabel(string connectionString)
+        {
+            SendContents(connectionString, "~WL", "utf-8");
+        }
+
+        /// <summary>
+        /// Restarts the printer ("device.reset"); the printer drops its connections.
+        /// </summary>
+        public static void ResetPrinter(string connectionString)
+        {
+            SendContents(connectionString, "! U1 do \"device.reset\" \"\"\r\n", "utf-8");
+        }
+
+        /// <summary>
+        /// Restarts the printer's network ("device.prompted_network_reset").
+        /// </summary>
+        public static void ResetNetwork(string connectionString)
+        {
+            Run(connectionString, connection => SGD.SET("device.prompted_network_reset", "y", connection));
+        }
+
+        /// <summary>
+        /// Restores the printer's factory settings, the network settings excepted (^JUF).
+        /// </summary>
+        public static void RestorePrinterDefaults(string connectionString)
+        {
+            SendContents(connectionString, "^XA^JUF^XZ", "utf-8");
+        }
+
+        /// <summary>
+        /// Restores the printer's network factory settings (^JUN).
+        /// </summary>
+        public static void RestoreNetworkDefaults(string connectionString)
+        {
+            SendContents(connectionString, "^XA^JUN^XZ", "utf-8");
+        }
+
+        /// <summary>
+        /// Sets the printer's clock to <paramref name="time"/>: "MM-dd-yyyy HH:mm:ss", "MM-dd-yyyy" or
+        /// "HH:mm:ss". The date goes to "rtc.date", the time to "rtc.time", as given.
+        /// </summary>
+        public static void SetClock(string connectionString, string time)
+        {
+            Run(connectionString, connection =>
+            {
+                foreach (string part in time.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                {
+                    SGD.SET(part.Contains(':') ? "rtc.time" : "rtc.date", part, connection);
+                }
+            });
+        }
+
+        private static string GetAnswered(string setting, Connection connection)
+        {
+            string value = SGD.GET(setting, connection);
+            if (value.Length == 0)
+            {
+                throw new ConnectionException("The printer did not answer " + setting);
+            }
+            return value;
+        }
+
+        private static void Run(string connectionString, Action<Connection> work)
+        {
+            Query<object>(connectionString, connection =>
+            {
+                work(connection);
+                return null;
+            });
+        }
+
+        private static T Query<T>(string connectionString, Func<Connection, T> work)
+        {
+            Connection connection = ConnectionBuilder.Build(connectionString);
+            connection.Open();
+            try
+            {
+                return work(connection);
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+    }
+}
