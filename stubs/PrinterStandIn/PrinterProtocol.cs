@@ -14,10 +14,10 @@ namespace PrinterStandIn
     /// <see cref="PrinterState"/>. New commands are added in <see cref="Handle"/>, new SGD "do"
     /// actions in <see cref="Actions"/>.
     /// </summary>
-    public class PrinterProtocol
+    public partial class PrinterProtocol
     {
         private static readonly Regex SgdLine = new Regex("^! U1 (getvar|setvar|do)\\s+\"([^\"]*)\"(\\s+\"(.*)\")?\\s*$", RegexOptions.IgnoreCase);
-        private static readonly string[] CommandStarts = { "! U1 ", "{", "^XA" };
+        private static readonly string[] CommandStarts = { "! U1 ", "{", "^XA", "~" };
 
         private readonly PrinterState state;
         private readonly bool printingChannel;
@@ -42,6 +42,7 @@ namespace PrinterStandIn
             {
                 ["file.dir"] = _ => FileDirectory(),
             };
+            AddDeviceActions();
         }
 
         /// <summary>
@@ -119,8 +120,14 @@ namespace PrinterStandIn
                 {
                     state.Formats.Add(format);
                     log?.WriteLine("Printed format: " + format);
+                    PrintFormat(format);
                 }
                 return end + 3;
+            }
+            int device = HandleDevice(text, replies);
+            if (device >= 0)
+            {
+                return device;
             }
             int next = CommandStarts.Select(s => text.IndexOf(s, 1)).Where(i => i > 0).DefaultIfEmpty(text.Length).Min();
             log?.WriteLine("Received data: " + Utf8(text.Substring(0, next)).Trim());
@@ -145,6 +152,7 @@ namespace PrinterStandIn
                 if (value != null)
                 {
                     state.Settings[name] = value;
+                    SettingSet(name, value);
                 }
                 return null;
             }

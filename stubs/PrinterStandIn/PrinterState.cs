@@ -7,7 +7,7 @@ namespace PrinterStandIn
     /// What the stand-in printer holds: its settings, the formats and data it received, its file
     /// store and its firmware version. Lock <see cref="SyncRoot"/> around reads and changes.
     /// </summary>
-    public class PrinterState
+    public partial class PrinterState
     {
         /// <summary>
         /// The setting that holds the firmware version.

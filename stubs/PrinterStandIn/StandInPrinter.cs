@@ -9,7 +9,7 @@ namespace PrinterStandIn
     /// The stand-in printer: a printing (raw) port and a status port on 127.0.0.1, each connection
     /// served by its own <see cref="PrinterProtocol"/> over one shared <see cref="PrinterState"/>.
     /// </summary>
-    public class StandInPrinter : IDisposable
+    public partial class StandInPrinter : IDisposable
     {
         private readonly CancellationTokenSource stopping = new CancellationTokenSource();
         private readonly ConcurrentDictionary<TcpClient, bool> clients = new ConcurrentDictionary<TcpClient, bool>();
@@ -38,6 +38,7 @@ namespace PrinterStandIn
         {
             State = state;
             this.log = log;
+            AttachDevice();
         }
 
         /// <summary>
