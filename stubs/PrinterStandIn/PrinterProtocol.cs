@@ -83,6 +83,11 @@ namespace PrinterStandIn
             {
                 return blank;
             }
+            int files = HandleFiles(text, replies);
+            if (files >= 0)
+            {
+                return files;
+            }
             if (text.StartsWith("! U1 "))
             {
                 int end = text.IndexOf('\n');

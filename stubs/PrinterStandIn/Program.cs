@@ -2,8 +2,9 @@
 namespace PrinterStandIn
 {
     /// <summary>
-    /// <c>PrinterStandIn [--raw-port N] [--status-port N] [--settings FILE]</c>: listens on 127.0.0.1
-    /// (ports 9100 and 9200 unless given; 0 takes a free port) and prints what it receives.
+    /// <c>PrinterStandIn [--raw-port N] [--status-port N] [--settings FILE] [--files DIR]</c>: listens on
+    /// 127.0.0.1 (ports 9100 and 9200 unless given; 0 takes a free port) and prints what it receives;
+    /// with DIR (created if missing) it also keeps its files there, each under its printer name.
     /// </summary>
     public static class Program
     {
@@ -12,6 +13,7 @@ namespace PrinterStandIn
             int rawPort = 9100;
             int statusPort = 9200;
             string settings = PrinterState.DefaultSettingsFile;
+            string filesFolder = null;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -19,8 +21,9 @@ namespace PrinterStandIn
                     case "--raw-port": rawPort = int.Parse(args[i + 1]); break;
                     case "--status-port": statusPort = int.Parse(args[i + 1]); break;
                     case "--settings": settings = args[i + 1]; break;
+                    case "--files": filesFolder = Directory.CreateDirectory(args[i + 1]).FullName; break;
                     default:
-                        Console.Error.WriteLine("usage: PrinterStandIn [--raw-port N] [--status-port N] [--settings FILE]");
+                        Console.Error.WriteLine("usage: PrinterStandIn [--raw-port N] [--status-port N] [--settings FILE] [--files DIR]");
                         return 2;
                 }
             }
@@ -28,6 +31,7 @@ namespace PrinterStandIn
             using ManualResetEventSlim done = new ManualResetEventSlim();
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; done.Set(); };
             using StandInPrinter printer = new StandInPrinter(PrinterState.Load(settings), Console.Out);
+            printer.State.FilesFolder = filesFolder;
             printer.Start(rawPort, statusPort);
             Console.WriteLine($"Printer stand-in on 127.0.0.1: raw port {printer.RawPort}, status port {printer.StatusPort} (Ctrl+C stops)");
             done.Wait();

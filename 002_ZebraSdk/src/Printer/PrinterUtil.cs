@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using Zebra.Sdk.Comm;
@@ -154,6 +155,97 @@ namespace Zebra.Sdk.Printer
                     SGD.SET(part.Contains(':') ? "rtc.time" : "rtc.date", part, connection);
                 }
             });
+        }
+
+        /// <summary>
+        /// Stores the local file <paramref name="filePath"/> on the printer as <paramref name="fileNameOnPrinter"/>
+        /// (e.g. "E:LABEL.ZPL"), or, when that is null, under the local file's name, which the printer
+        /// shortens and puts on its default drive.
+        /// </summary>
+        public static void StoreFile(string connectionString, string filePath, string fileNameOnPrinter)
+        {
+            Run(connectionString, connection =>
+            {
+                if (fileNameOnPrinter == null)
+                {
+                    new StoreFileUtil(connection).StoreFileOnPrinter(filePath);
+                }
+                else
+                {
+                    new StoreFileUtil(connection).StoreFileOnPrinter(filePath, fileNameOnPrinter);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Returns the names ("E:LABEL.ZPL") of the printer's files that match <paramref name="filter"/>
+        /// (<c>[DRIVE:]NAME.EXT</c>, "*" a wildcard; all files when empty).
+        /// </summary>
+        public static string[] ListFiles(string connectionString, string filter)
+        {
+            return Query(connectionString, connection => new StoreFileUtil(connection).ListFiles(filter));
+        }
+
+        /// <summary>
+        /// Deletes the printer's files that match <paramref name="filePath"/> ("*" a wildcard).
+        /// </summary>
+        public static void DeleteFile(string connectionString, string filePath)
+        {
+            Run(connectionString, connection => new StoreFileUtil(connection).DeleteFile(filePath));
+        }
+
+        /// <summary>
+        /// As <see cref="DeleteFile"/>, and returns the names of the files that went.
+        /// </summary>
+        public static string[] DeleteFileReportDeleted(string connectionString, string filePath)
+        {
+            return Query(connectionString, connection => new StoreFileUtil(connection).DeleteFileReportDeleted(filePath));
+        }
+
+        /// <summary>
+        /// Returns the contents of the printer's file <paramref name="filePath"/> (e.g. "E:LABEL.ZPL"), which
+        /// the printer sends between quotes in answer to "file.type".
+        /// </summary>
+        /// <exception cref="Device.ZebraIllegalArgumentException">If the printer lists no file of that name.</exception>
+        public static byte[] GetObjectFromPrinter(string connectionString, string filePath)
+        {
+            return Query(connectionString, connection =>
+            {
+                if (new StoreFileUtil(connection).ListFiles(filePath).Length == 0)
+                {
+                    throw new Device.ZebraIllegalArgumentException("File not found on the printer: " + filePath);
+                }
+                byte[] reply = connection.SendAndWaitForResponse(Encoding.UTF8.GetBytes("! U1 do \"file.type\" \"" + filePath + "\"\r\n"),
+                    connection.MaxTimeoutForRead, connection.TimeToWaitForMoreData, null);
+                return reply.Length < 2 ? new byte[0] : reply.AsSpan(1, reply.Length - 2).ToArray();
+            });
+        }
+
+        /// <summary>
+        /// Returns the contents of the printer's file <paramref name="filePath"/>, fetched from the FTP
+        /// server of the printer (port 21 of the host a TCP connection string names) as user "admin" with
+        /// <paramref name="password"/>. No printer connection is opened.
+        /// </summary>
+        /// <exception cref="ConnectionException">If the FTP transfer fails (e.g. a wrong password, no such file).</exception>
+        public static byte[] GetObjectFromPrinterViaFtp(string connectionString, string filePath, string password)
+        {
+            string host = TcpConnection.ParseAddress(new Comm.Internal.ConnectionInfo(connectionString), "TCP", false, 0, out _);
+            FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new UriBuilder(Uri.UriSchemeFtp, host, 21, filePath).Uri);
+            request.Method = WebRequestMethods.Ftp.DownloadFile;
+            request.Credentials = new NetworkCredential("admin", password);
+            try
+            {
+                using (WebResponse response = request.GetResponse())
+                using (MemoryStream contents = new MemoryStream())
+                {
+                    response.GetResponseStream().CopyTo(contents);
+                    return contents.ToArray();
+                }
+            }
+            catch (WebException e)
+            {
+                throw new ConnectionException(e.Message, e);
+            }
         }
 
         private static string GetAnswered(string setting, Connection connection)

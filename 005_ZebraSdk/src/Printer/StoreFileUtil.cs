@@ -210,8 +210,9 @@ namespace Zebra.Sdk.Printer
 
 			String extension = Regex.Replace(matcher.Groups[4].Value, "\\*", defaultName);
 
-			// Example: "R:*.ZPL" becomes "R:[A-Za-z0-9\-_]*\.ZPL". The match is case-sensitive.
-			return drive + name + "\\." + extension;
+			// Example: "R:*.ZPL" becomes "^R:[A-Za-z0-9\-_]*\.ZPL$": the whole name must match, so
+			// "ONE.ZPL" does not take "E:LABEL_ONE.ZPL". The match is case-sensitive.
+			return "^" + drive + name + "\\." + extension + "$";
 		}
 
 		/// <summary>
