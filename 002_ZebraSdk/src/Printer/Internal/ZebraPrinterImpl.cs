@@ -21,12 +21,19 @@ namespace Zebra.Sdk.Printer.Internal
         public PrinterLanguage PrinterControlLanguage { get; }
 
         /// <summary>
-        /// Sends ~JC to a ZPL printer; in the other languages runs the "media.calibrate" setting.
+        /// Sends ~JC to a ZPL printer; in the other languages runs the "media.calibrate" setting
+        /// and reads its reply.
         /// </summary>
         public void Calibrate()
         {
-            string command = PrinterControlLanguage == PrinterLanguage.ZPL ? "~JC" : "! U1 do \"media.calibrate\" \"\"\r\n";
-            Connection.Write(Encoding.UTF8.GetBytes(command));
+            if (PrinterControlLanguage == PrinterLanguage.ZPL)
+            {
+                Connection.Write(Encoding.UTF8.GetBytes("~JC"));
+            }
+            else
+            {
+                SGD.DO("media.calibrate", "", Connection);
+            }
         }
     }
 }
