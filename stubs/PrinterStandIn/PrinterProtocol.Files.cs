@@ -33,7 +33,8 @@ namespace PrinterStandIn
                 byte[] contents = Encoding.Latin1.GetBytes(text.Substring(header.Length, size));
                 if ((contents.Sum(b => b) & 0xFFFF) == Convert.ToInt32(header.Groups[3].Value, 16))
                 {
-                    log?.WriteLine("Stored file " + state.StoreFile(Utf8(header.Groups[1].Value), contents) + " (" + size + " bytes)");
+                    string stored = state.StoreFile(Utf8(header.Groups[1].Value), contents);
+                    log?.WriteLine("Stored file " + stored + " (" + size + " bytes)");
                 }
                 else
                 {
@@ -50,7 +51,8 @@ namespace PrinterStandIn
             string name = sgd.Groups[3].Value;
             if (sgd.Groups[2].Value.Equals("file.delete", StringComparison.OrdinalIgnoreCase))
             {
-                log?.WriteLine("Deleted files: " + string.Join(", ", state.DeleteFiles(name)));
+                List<string> deleted = state.DeleteFiles(name);
+                log?.WriteLine("Deleted files: " + string.Join(", ", deleted));
             }
             else if (sgd.Groups[1].Value.Equals("do", StringComparison.OrdinalIgnoreCase))
             {
