@@ -12,7 +12,7 @@ namespace Zebra.Sdk.Comm.Internal
     {
         protected string macAddress;
         /// <summary>
-        /// Defaults to the printing channel; only ConnectionChannel.STATUS selects the status
+        /// Defaults to the printing channel; only ConnectionChannel.Status selects the status
         /// channel.
         /// </summary>
         protected Guid channelId = BluetoothUuids.PRINTING_CHANNEL_ID;
@@ -25,7 +25,7 @@ namespace Zebra.Sdk.Comm.Internal
         public BluetoothZebraConnectorImpl(string macAddress, Zebra.Sdk.Comm.ConnectionChannel channel)
         {
             this.macAddress = macAddress;
-            if (channel == Zebra.Sdk.Comm.ConnectionChannel.STATUS)
+            if (channel == Zebra.Sdk.Comm.ConnectionChannel.Status)
             {
                 channelId = BluetoothUuids.STATUS_CHANNEL_ID;
             }

@@ -85,12 +85,12 @@ namespace Zebra.Sdk.Comm.Internal {
         {
             if (guid.Equals(BluetoothUuids.STATUS_CHANNEL_ID))
             {
-                return ConnectionChannel.STATUS;
+                return ConnectionChannel.Status;
             }
 
             if (guid.Equals(BluetoothUuids.PRINTING_CHANNEL_ID))
             {
-                return ConnectionChannel.PRINTING;
+                return ConnectionChannel.Printing;
             }
 
             return null;
