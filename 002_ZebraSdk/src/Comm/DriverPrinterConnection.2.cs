@@ -5,6 +5,7 @@ using Zebra.Sdk.Comm.Internal;
 using Zebra.Sdk.Comm.Usb.Driver;
 using Zebra.Sdk.Printer.Discovery;
 using Zebra.Sdk.Util;
+using Zebra.Sdk.Util.Internal;
 
 namespace Zebra.Sdk.Comm
 {

@@ -114,7 +114,7 @@ namespace Zebra.Sdk.Comm
             // The parsed text may be a shortened form of the device path, so it is swapped for the
             // full address of any discovered printer whose address ends with it once backslashes
             // and question marks are dropped. If several match, the last one wins.
-            List<DiscoveredPrinter> discoveredUsbPrinters = UsbDiscoverer.GetZebraUsbPrinters().ToList();
+            List<DiscoveredPrinter> discoveredUsbPrinters = UsbDiscoverer.GetZebraUsbPrinters().ToList<DiscoveredPrinter>();
             foreach (DiscoveredPrinter printer in discoveredUsbPrinters)
             {
                 if (printer.Address.EndsWith(symbolicName.Replace("\\", "").Replace("?", "")))
@@ -128,7 +128,7 @@ namespace Zebra.Sdk.Comm
 
         internal virtual List<DiscoveredPrinter> GetZebraUsbPrinters()
         {
-            return UsbDiscoverer.GetZebraUsbPrinters().ToList();
+            return UsbDiscoverer.GetZebraUsbPrinters().ToList<DiscoveredPrinter>();
         }
 
         public override void Open()
@@ -286,19 +286,13 @@ namespace Zebra.Sdk.Comm
             int retval;
             try
             {
-                if (temporaryReadBuffer != null)
+                if (temporaryReadBuffer != null && temporaryReadBuffer.Length > 0)
                 {
                     retval = temporaryReadBuffer.Length;
-                    if (retval == 0)
-                    {
-                        // An empty buffer is refilled, but the 0 counted before the refill is
-                        // still what gets returned.
-                        temporaryReadBuffer = usbDevice.Read(1024);
-                    }
                 }
                 else
                 {
-                    //try a read - if nothing, return 0
+                    //try a read - if nothing, return 0; an empty buffer is refilled the same way
                     temporaryReadBuffer = usbDevice.Read(1024);
                     if (temporaryReadBuffer == null)
                     {
