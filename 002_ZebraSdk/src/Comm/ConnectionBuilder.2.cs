@@ -53,6 +53,14 @@ namespace Zebra.Sdk.Comm
         /// </summary>
         private ConnectionBuilder() { }
 
+        /// <summary>
+        /// Registers the connection types before the builder is first used.
+        /// </summary>
+        static ConnectionBuilder()
+        {
+            InitializeClasses();
+        }
+
         /**
          * A helper function to initialize values for classes in which the <code>Connection</code> objects
          * refer to internally in this Singleton helper based factory pattern.
