@@ -51,15 +51,15 @@ namespace Zebra.Sdk.Comm.Internal
 		}
 
 	    /// <summary>
-	    /// Uses the first number in the OS description as the major version, so 10 and above count.
-	    /// With no digits at all the result is false.
+	    /// On Windows, uses the first number in the OS description as the major version, so 10 and
+	    /// above count. With no digits at all, or on another OS, the result is false.
 	    /// </summary>
 	    public bool IsWindows10()
 	    {
 	        bool isWindows10 = false;
             Regex regex = new Regex("(\\d+)");
 	        MatchCollection matchCollection = regex.Matches(RuntimeInformation.OSDescription);
-            if (matchCollection.Count > 0)
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) && matchCollection.Count > 0)
 	        {
 	            isWindows10 = Convert.ToInt32(matchCollection[0].Value) >= BluetoothHelper.WINDOWS_10_MAJOR_VERSION;
             }
