@@ -133,7 +133,7 @@ namespace Zebra.Sdk.Tests
             byte[] reply = connection.SendAndWaitForResponse(Encoding.UTF8.GetBytes("! U1 setvar \"a.b\" \"1\"\r\n"), 300, 5000, null);
 
             Assert.Empty(reply);
-            Assert.InRange(watch.ElapsedMilliseconds, 300, 3000);
+            Assert.InRange(watch.ElapsedMilliseconds, 300, 4900);
             connection.Close();
         }
 

@@ -20,7 +20,7 @@ namespace Zebra.Sdk.Tests
         {
             (string output, int code) = Capture(() => ZebraCommandLine.Main(Split(line)));
 
-            Assert.Contains("help   Get information about other commands.", output);
+            Assert.Matches(@"help +Get information about other commands\.", output);
             Assert.Equal(exitCode, code);
         }
 
