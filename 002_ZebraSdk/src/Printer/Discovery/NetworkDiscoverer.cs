@@ -24,9 +24,18 @@ namespace Zebra.Sdk.Printer.Discovery
         /// </summary>
         internal static int DiscoveryPort = 4201;
 
+        /// <summary>
+        /// The address local broadcast sends to (tests point it at this machine).
+        /// </summary>
+        internal static IPAddress LocalBroadcastAddress = IPAddress.Broadcast;
+
+        /// <summary>
+        /// The multicast group printers listen to for discovery (tests point it at this machine).
+        /// </summary>
+        internal static IPAddress MulticastGroup = IPAddress.Parse("239.255.42.1");
+
         private static readonly int DEFAULT_TIMEOUT = 5000;
         private static readonly int DEFAULT_HOPS = 5;
-        private static readonly IPAddress MULTICAST_GROUP = IPAddress.Parse("239.255.42.1");
         private static readonly Regex SUBNET_PATTERN = new Regex(@"^(\d{1,3}\.\d{1,3}\.\d{1,3}\.)(\*|\d{1,3})(?:-(\d{1,3}))?$");
 
         private NetworkDiscoverer()
@@ -39,7 +48,7 @@ namespace Zebra.Sdk.Printer.Discovery
         /// </summary>
         public static void FindPrinters(DiscoveryHandler discoveryHandler)
         {
-            Discover(discoveryHandler, new List<IPAddress> { IPAddress.Broadcast, MULTICAST_GROUP }, DEFAULT_HOPS, DEFAULT_TIMEOUT);
+            Discover(discoveryHandler, new List<IPAddress> { LocalBroadcastAddress, MulticastGroup }, DEFAULT_HOPS, DEFAULT_TIMEOUT);
         }
 
         /// <summary>
@@ -48,7 +57,7 @@ namespace Zebra.Sdk.Printer.Discovery
         /// </summary>
         public static void Multicast(DiscoveryHandler discoveryHandler, int hops)
         {
-            Discover(discoveryHandler, new List<IPAddress> { MULTICAST_GROUP }, hops, DEFAULT_TIMEOUT);
+            Discover(discoveryHandler, new List<IPAddress> { MulticastGroup }, hops, DEFAULT_TIMEOUT);
         }
 
         /// <summary>
@@ -57,7 +66,7 @@ namespace Zebra.Sdk.Printer.Discovery
         /// </summary>
         public static void LocalBroadcast(DiscoveryHandler discoveryHandler, int waitForResponsesTimeout)
         {
-            Discover(discoveryHandler, new List<IPAddress> { IPAddress.Broadcast }, DEFAULT_HOPS, waitForResponsesTimeout);
+            Discover(discoveryHandler, new List<IPAddress> { LocalBroadcastAddress }, DEFAULT_HOPS, waitForResponsesTimeout);
         }
 
         /// <summary>
