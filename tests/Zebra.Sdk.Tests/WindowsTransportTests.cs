@@ -20,6 +20,9 @@ namespace Zebra.Sdk.Tests
         [Theory]
         [InlineData("status BT:11:22:33:44:55:66", "Operating system not supported for Bluetooth connections")]
         [InlineData("status MyPrinter --driver", "Connection string 'USB:MyPrinter' is not a supported connection type")]
+        [InlineData("discover -u", "Unsupported OS")]
+        [InlineData("discover -d", "Invalid OS")]
+        [InlineData("discover -b", "Operating system not supported for Bluetooth discovery")]
         public void WindowsTransportsAreDeclinedHere(string line, string message)
         {
             (string output, int code) = Capture(() => ZebraCommandLine.Main(line.Split(' ')));
