@@ -12,8 +12,10 @@ namespace Zebra.Sdk.Printer
     /// One-call printer operations for the command-line tool. Each takes a connection string (see
     /// <see cref="ConnectionBuilder.Build"/>), opens its own connection and closes it before returning.
     /// </summary>
-    /// <exception cref="ConnectionException">Every method throws it when the connection cannot be
-    /// built or opened, or the I/O fails.</exception>
+    /// <remarks>
+    /// Every method throws <see cref="ConnectionException"/> when the connection cannot be built or
+    /// opened, or the I/O fails.
+    /// </remarks>
     public static class PrinterUtil
     {
         /// <summary>
@@ -66,7 +68,7 @@ namespace Zebra.Sdk.Printer
         /// <summary>
         /// Returns the printer's label counters, one "name: value" line each.
         /// </summary>
-        /// <exception cref="ConnectionException">Also when the printer does not answer.</exception>
+        /// <exception cref="ConnectionException">If the printer does not answer.</exception>
         public static List<string> GetOdometerStatus(string connectionString)
         {
             return Query(connectionString, connection => new List<string>
