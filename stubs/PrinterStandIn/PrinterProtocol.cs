@@ -124,6 +124,11 @@ namespace PrinterStandIn
                 }
                 return end + 3;
             }
+            int firmware = HandleFirmware(text);
+            if (firmware >= 0)
+            {
+                return firmware;
+            }
             int device = HandleDevice(text, replies);
             if (device >= 0)
             {

@@ -59,6 +59,14 @@ namespace Zebra.Sdk.Comm
         public override string SimpleConnectionName => address + ":" + port;
 
         /// <summary>
+        /// Returns a reestablisher that reopens this connection once the printer answers again.
+        /// </summary>
+        public override ConnectionReestablisher GetConnectionReestablisher(long thresholdTime)
+        {
+            return new TcpConnectionReestablisher(this, thresholdTime);
+        }
+
+        /// <summary>
         /// Returns <c>TCP:host:port</c>.
         /// </summary>
         public override string ToString()

@@ -181,6 +181,10 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
         /// </summary>
         private class CommandLineFirmwareUpdateHandler : FirmwareUpdateHandler
         {
+            internal Action<ZebraPrinterLinkOs, string> printerOnline;
+            internal Action firmwareDownloadComplete;
+            internal Action<int, int> progressUpdate;
+
             public override void FirmwareDownloadComplete()
             {
                 firmwareDownloadComplete?.Invoke();
