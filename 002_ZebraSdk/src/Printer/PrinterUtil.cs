@@ -125,7 +125,7 @@ namespace Zebra.Sdk.Printer
         /// </summary>
         public static void ResetNetwork(string connectionString)
         {
-            Run(connectionString, connection => SGD.SET("device.prompted_network_reset", "y", connection));
+            Run(connectionString, connection => new StoreFileUtil(connection).ResetNetwork());
         }
 
         /// <summary>
