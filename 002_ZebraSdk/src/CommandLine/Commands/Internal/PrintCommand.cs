@@ -174,7 +174,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
 					throw new IOException("No data to read from standard in.");
 				}
 
-				return Console.OpenStandardInput();
+				// Read through Console.In: its peek has already taken the first bytes off the raw input.
+				return new MemoryStream(Encoding.UTF8.GetBytes(Console.In.ReadToEnd()));
 			}
 		}
 
