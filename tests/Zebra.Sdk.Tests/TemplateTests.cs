@@ -1,0 +1,107 @@
+using System.Text;
+using System.Xml;
+using PrinterStandIn;
+using Xunit;
+using Zebra.Sdk.CommandLine.Internal;
+using Zebra.Sdk.Printer;
+
+namespace Zebra.Sdk.Tests
+{
+    /// <summary>
+    /// Templates: XmlPrinter and CsvPrinter fill a ZPL template's ^FN fields, and the print
+    /// command sends the labels to the stand-in printer.
+    /// </summary>
+    [Collection("Console")]
+    public class TemplateTests : IDisposable
+    {
+        private const string Template = "^XA^DFR:T.ZPL^FS^FO9,9^FN1\"Name\"^FDnone^FS^FO9,50^FN2^FS^PQ5^XZ";
+        private readonly string templateFile = Path.GetTempFileName();
+
+        public TemplateTests()
+        {
+            File.WriteAllText(templateFile, Template);
+        }
+
+        public void Dispose()
+        {
+            File.Delete(templateFile);
+        }
+
+        [Theory]
+        [InlineData("<l><a><name>Ann</name><FN2>Oslo</FN2></a></l>", "^XA^FO9,9^FDAnn^FS^FO9,50^FDOslo^FS^PQ1^XZ\n")]
+        [InlineData("<l><a><Phone>5</Phone></a><b/></l>", "^XA^FO9,9^FDnone^FS^FO9,50^FS^PQ1^XZ\n^XA^FO9,9^FDnone^FS^FO9,50^FS^PQ1^XZ\n")]
+        public void XmlFillsFieldsByNameOrNumber(string xml, string expected)
+        {
+            Assert.Equal(expected, Merge(output => XmlPrinter.Print(Data(xml), templateFile, null, output)));
+        }
+
+        [Theory]
+        [InlineData("Ann,Oslo", "^FDAnn^FS^FO9,50^FDOslo^FS")]
+        [InlineData("\r\n\"Berg, \"\"B\"\"\"\r\n", "^FDBerg, \"B\"^FS^FO9,50^FS")]
+        [InlineData(",x,y", "^FD^FS^FO9,50^FDx^FS")]
+        public void CsvFillsFieldsByPosition(string csv, string fields)
+        {
+            Assert.Equal("^XA^FO9,9" + fields + "^PQ1^XZ\n", Merge(output => CsvPrinter.Print(Data(csv), templateFile, null, output)));
+        }
+
+        [Theory]
+        [InlineData(null, "^PQ1^XZ")]
+        [InlineData("3", "^PQ3^XZ")]
+        public void QuantityReplacesTheTemplatesPrintQuantity(string quantity, string end)
+        {
+            Assert.EndsWith(end + "\n", Merge(output => CsvPrinter.Print(Data("a"), templateFile, quantity, output)));
+        }
+
+        [Fact]
+        public void BadDataQuantityOrTemplateFails()
+        {
+            Assert.Throws<XmlException>(() => XmlPrinter.Print(Data(""), templateFile, "1", new MemoryStream()));
+            Assert.Throws<FormatException>(() => CsvPrinter.Print(Data("a"), templateFile, "x", new MemoryStream()));
+            Assert.Throws<ArgumentException>(() => CsvPrinter.Print(Data("a"), null, "1", new MemoryStream()));
+        }
+
+        [Fact]
+        public void PrintSendsEachRowToThePrinter()
+        {
+            using StandInPrinter printer = new StandInPrinter(PrinterState.Load(PrinterState.DefaultSettingsFile));
+            printer.Start(0, 0);
+            TextWriter oldOut = Console.Out;
+            Console.SetOut(new StringWriter());
+            try
+            {
+                ZebraCommandLine.Main(new[] { "print", "127.0.0.1:" + printer.RawPort, "Ann,Oslo\nBob", "-t", templateFile, "-q", "2", "--csv" });
+                Assert.Equal(0, Environment.ExitCode);
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+            }
+
+            for (int i = 0; i < 50 && Formats(printer).Count < 2; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(new[] { "^XA^FO9,9^FDAnn^FS^FO9,50^FDOslo^FS^PQ2^XZ", "^XA^FO9,9^FDBob^FS^FO9,50^FS^PQ2^XZ" }, Formats(printer));
+        }
+
+        private static List<string> Formats(StandInPrinter printer)
+        {
+            lock (printer.State.SyncRoot)
+            {
+                return new List<string>(printer.State.Formats);
+            }
+        }
+
+        private static Stream Data(string text)
+        {
+            return new MemoryStream(Encoding.UTF8.GetBytes(text));
+        }
+
+        private static string Merge(Action<Stream> print)
+        {
+            MemoryStream output = new MemoryStream();
+            print(output);
+            return Encoding.UTF8.GetString(output.ToArray());
+        }
+    }
+}
