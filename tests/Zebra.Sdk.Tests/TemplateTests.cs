@@ -61,20 +61,23 @@ namespace Zebra.Sdk.Tests
         }
 
         [Fact]
-        public void PrintSendsEachRowToThePrinter()
+        public void PrintSendsEachRowOfStandardInputToThePrinter()
         {
             using StandInPrinter printer = new StandInPrinter(PrinterState.Load(PrinterState.DefaultSettingsFile));
             printer.Start(0, 0);
             TextWriter oldOut = Console.Out;
+            TextReader oldIn = Console.In;
             Console.SetOut(new StringWriter());
+            Console.SetIn(new StringReader("Ann,Oslo\nBob"));
             try
             {
-                ZebraCommandLine.Main(new[] { "print", "127.0.0.1:" + printer.RawPort, "Ann,Oslo\nBob", "-t", templateFile, "-q", "2", "--csv" });
+                ZebraCommandLine.Main(new[] { "print", "127.0.0.1:" + printer.RawPort, "-t", templateFile, "-q", "2", "--csv" });
                 Assert.Equal(0, Environment.ExitCode);
             }
             finally
             {
                 Console.SetOut(oldOut);
+                Console.SetIn(oldIn);
             }
 
             for (int i = 0; i < 50 && Formats(printer).Count < 2; i++)
