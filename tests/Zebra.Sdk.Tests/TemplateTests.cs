@@ -61,17 +61,18 @@ namespace Zebra.Sdk.Tests
         }
 
         [Fact]
-        public void PrintSendsEachRowOfStandardInputToThePrinter()
+        public void PrintSendsEachRowOfStandardInputWithATemplateStoredOnThePrinter()
         {
             using StandInPrinter printer = new StandInPrinter(PrinterState.Load(PrinterState.DefaultSettingsFile));
             printer.Start(0, 0);
+            printer.State.Files["E:T.ZPL"] = Encoding.UTF8.GetBytes(Template);
             TextWriter oldOut = Console.Out;
             TextReader oldIn = Console.In;
             Console.SetOut(new StringWriter());
             Console.SetIn(new StringReader("Ann,Oslo\nBob"));
             try
             {
-                ZebraCommandLine.Main(new[] { "print", "127.0.0.1:" + printer.RawPort, "-t", templateFile, "-q", "2", "--csv" });
+                ZebraCommandLine.Main(new[] { "print", "127.0.0.1:" + printer.RawPort, "-t", "E:T.ZPL", "-q", "2", "--csv" });
                 Assert.Equal(0, Environment.ExitCode);
             }
             finally
