@@ -20,7 +20,7 @@ namespace LormeDor.Front.Plugin.DeliveryStick
     public sealed class DeliveryStickPlugin : IFrontPlugin
     {
         private readonly Printer _printer;
-        private readonly Timer _calibrationTimer;
+        private readonly System.Threading.Timer _calibrationTimer;
 
         private readonly Stack<IDisposable> _subscriptions = new Stack<IDisposable>();
         /// <summary>
@@ -64,7 +64,7 @@ namespace LormeDor.Front.Plugin.DeliveryStick
                 _subscriptions.Push(buttons);
                 // The due time and period are both CalibrationTimeout, so the first calibration
                 // happens one full interval after start, not at launch.
-                _calibrationTimer = new Timer(Printer.PrinterCalibrationTimerCallback, null, Configuration.Default.CalibrationTimeout, Configuration.Default.CalibrationTimeout);
+                _calibrationTimer = new System.Threading.Timer(Printer.PrinterCalibrationTimerCallback, null, Configuration.Default.CalibrationTimeout, Configuration.Default.CalibrationTimeout);
                 _subscriptions.Push(_calibrationTimer);
             }
             catch (Exception ex)

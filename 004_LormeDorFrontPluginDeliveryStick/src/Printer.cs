@@ -216,18 +216,18 @@ namespace LormeDor.Front.Plugin.DeliveryStick
         }
 
         /// <summary>
-        /// If the driver connection does not report Connected before Open, the label is dropped and
-        /// only "Print canceled" is logged.
+        /// Opens the driver connection and sends the label; if the connection is still not
+        /// Connected after Open, the label is dropped and only "Print canceled" is logged.
         /// </summary>
         private static void SendZplOverUsb(string zplData, string printerName)
         {
             Connection printerConnection = new DriverPrinterConnection(printerName);
             PluginContext.Log.Info($"Printer connection: Connected:{printerConnection.Connected}");
+            printerConnection.Open();
             if (printerConnection.Connected)
             {
                 try
                 {
-                    printerConnection.Open();
                     // Timeouts are in milliseconds (20 s); they are set after Open and only affect
                     // reads, not the Write below.
                     printerConnection.MaxTimeoutForRead = 20000;
