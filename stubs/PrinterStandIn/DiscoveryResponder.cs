@@ -24,7 +24,6 @@ namespace PrinterStandIn
         private readonly PrinterState state;
         private readonly int rawPort;
         private readonly TextWriter log;
-        private readonly CancellationTokenSource stopping = new CancellationTokenSource();
         private Socket socket;
 
         /// <summary>
@@ -55,25 +54,27 @@ namespace PrinterStandIn
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             socket.Bind(new IPEndPoint(address, port));
             Port = ((IPEndPoint)socket.LocalEndPoint).Port;
-            _ = AnswerAsync();
+            // Its own thread, so that it answers however busy the thread pool is.
+            new Thread(Answer) { IsBackground = true }.Start();
         }
 
-        private async Task AnswerAsync()
+        private void Answer()
         {
             byte[] buffer = new byte[512];
             try
             {
                 while (true)
                 {
-                    SocketReceiveFromResult received = await socket.ReceiveFromAsync(buffer, new IPEndPoint(IPAddress.Any, 0), stopping.Token);
-                    if (received.ReceivedBytes == 2 && buffer[0] == 1 && buffer[1] == 1)
+                    EndPoint sender = new IPEndPoint(IPAddress.Any, 0);
+                    int count = socket.ReceiveFrom(buffer, ref sender);
+                    if (count == 2 && buffer[0] == 1 && buffer[1] == 1)
                     {
-                        log?.WriteLine($"Discovery request from {received.RemoteEndPoint}");
-                        await socket.SendToAsync(Reply(), received.RemoteEndPoint, stopping.Token);
+                        log?.WriteLine($"Discovery request from {sender}");
+                        socket.SendTo(Reply(), sender);
                     }
                 }
             }
-            catch (Exception e) when (e is OperationCanceledException || e is SocketException || e is ObjectDisposedException)
+            catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
             {
             }
         }
@@ -112,7 +113,6 @@ namespace PrinterStandIn
         /// </summary>
         public void Dispose()
         {
-            stopping.Cancel();
             socket?.Close();
         }
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
+using System.Threading;
 
 namespace Zebra.Sdk.Printer.Discovery
 {
@@ -115,7 +115,8 @@ namespace Zebra.Sdk.Printer.Discovery
 
         private static void Discover(DiscoveryHandler discoveryHandler, List<IPAddress> addresses, int hops, int timeout)
         {
-            Task.Run(() =>
+            // Its own thread: the search blocks on the socket for the whole timeout.
+            Thread search = new Thread(() =>
             {
                 try
                 {
@@ -128,6 +129,8 @@ namespace Zebra.Sdk.Printer.Discovery
                 }
                 discoveryHandler.DiscoveryFinished();
             });
+            search.IsBackground = true;
+            search.Start();
         }
 
         private static void SendAndCollect(DiscoveryHandler discoveryHandler, List<IPAddress> addresses, int hops, int timeout)
