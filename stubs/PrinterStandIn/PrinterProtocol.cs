@@ -88,6 +88,11 @@ namespace PrinterStandIn
             {
                 return files;
             }
+            int downloads = HandleDownloads(text);
+            if (downloads >= 0)
+            {
+                return downloads;
+            }
             if (text.StartsWith("! U1 "))
             {
                 int end = text.IndexOf('\n');

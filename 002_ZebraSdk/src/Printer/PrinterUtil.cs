@@ -5,6 +5,8 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using Zebra.Sdk.Comm;
+using Zebra.Sdk.Graphics;
+using Zebra.Sdk.Graphics.Internal;
 using Zebra.Sdk.Printer.Internal;
 
 namespace Zebra.Sdk.Printer
@@ -246,6 +248,28 @@ namespace Zebra.Sdk.Printer
             {
                 throw new ConnectionException(e.Message, e);
             }
+        }
+
+        /// <summary>
+        /// Writes <paramref name="image"/> to <paramref name="destination"/> as the download of a graphic
+        /// named <paramref name="name"/> (e.g. "E:IMG.GRF"): <c>~DGname,total bytes,bytes a row,</c> and
+        /// the dithered rows in hex, each padded to whole bytes, 1 a black dot. When
+        /// <paramref name="width"/> and <paramref name="height"/> are both above 0 the image is first
+        /// scaled to that size. The destination is flushed and left open.
+        /// </summary>
+        public static void ConvertGraphic(string name, ZebraImageI image, int width, int height, Stream destination)
+        {
+            ZebraImageInternal pixels = (ZebraImageInternal)image;
+            if (width > 0 && height > 0)
+            {
+                pixels.ScaleImage(width, height);
+            }
+            MemoryStream rows = new MemoryStream();
+            DitheredImageProvider.GetDitheredImage(pixels, rows);
+            byte[] command = Encoding.ASCII.GetBytes("~DG" + name + "," + rows.Length + "," + (pixels.Width + 7) / 8 + ","
+                + Convert.ToHexString(rows.GetBuffer(), 0, (int)rows.Length));
+            destination.Write(command, 0, command.Length);
+            destination.Flush();
         }
 
         private static string GetAnswered(string setting, Connection connection)

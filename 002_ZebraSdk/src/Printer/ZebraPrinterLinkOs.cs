@@ -1,3 +1,5 @@
+using Zebra.Sdk.Comm;
+
 namespace Zebra.Sdk.Printer
 {
     /// <summary>
@@ -10,5 +12,19 @@ namespace Zebra.Sdk.Printer
         /// The Link-OS version of the printer.
         /// </summary>
         LinkOsInformation LinkOsInformation { get; }
+
+        /// <summary>
+        /// Stores the TrueType font read from <paramref name="sourceStream"/> (to its end) on the printer
+        /// as <paramref name="pathOnPrinter"/>, e.g. E:FONT.TTF.
+        /// </summary>
+        /// <exception cref="ConnectionException">If the connection is not open or the I/O fails.</exception>
+        void DownloadTtfFont(Stream sourceStream, string pathOnPrinter);
+
+        /// <summary>
+        /// Stores the TrueType extension font read from <paramref name="sourceStream"/> (to its end) on
+        /// the printer as <paramref name="pathOnPrinter"/>, e.g. E:FONT.TTE.
+        /// </summary>
+        /// <exception cref="ConnectionException">If the connection is not open or the I/O fails.</exception>
+        void DownloadTteFont(Stream sourceStream, string pathOnPrinter);
     }
 }

@@ -15,5 +15,17 @@ namespace Zebra.Sdk.Printer.Internal
 
         /// <inheritdoc/>
         public LinkOsInformation LinkOsInformation { get; }
+
+        /// <inheritdoc/>
+        public void DownloadTtfFont(Stream sourceStream, string pathOnPrinter)
+        {
+            FontConverterZpl.SaveAsTtfPrinterFont(sourceStream, new PrinterConnectionOutputStream(Connection), pathOnPrinter);
+        }
+
+        /// <inheritdoc/>
+        public void DownloadTteFont(Stream sourceStream, string pathOnPrinter)
+        {
+            FontConverterZpl.SaveAsTtePrinterFont(sourceStream, new PrinterConnectionOutputStream(Connection), pathOnPrinter);
+        }
     }
 }
