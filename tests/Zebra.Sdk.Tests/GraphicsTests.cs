@@ -5,14 +5,17 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using PrinterStandIn;
 using Xunit;
 using Zebra.Sdk.Certificate;
+using Zebra.Sdk.CommandLine.Internal;
 using Zebra.Sdk.Graphics;
 using Zebra.Sdk.Graphics.Internal;
 using Zebra.Sdk.Printer;
 
 namespace Zebra.Sdk.Tests
 {
+    [Collection("Console")]
     public class GraphicsTests
     {
         private static MemoryStream Png(int width, int height, Func<int, int, Color> pixel)
@@ -93,6 +96,69 @@ namespace Zebra.Sdk.Tests
                 FontConverterZpl.SaveAsTtePrinterFont(new MemoryStream(font), output, name);
             }
             Assert.Equal(Encoding.ASCII.GetBytes(header).Concat(font), output.ToArray());
+        }
+
+        /// <summary>
+        /// Runs the command line, ADDRESS standing for a new printer stand-in, and returns the
+        /// stand-in's state once <paramref name="done"/> holds for it.
+        /// </summary>
+        private static PrinterState RunAgainstPrinter(string line, Func<PrinterState, bool> done)
+        {
+            using StandInPrinter printer = new StandInPrinter(PrinterState.Load(PrinterState.DefaultSettingsFile));
+            printer.Start(0, 0);
+            TextWriter oldOut = Console.Out;
+            TextWriter oldError = Console.Error;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            Console.SetError(output);
+            try
+            {
+                ZebraCommandLine.Main(line.Replace("ADDRESS", "127.0.0.1:" + printer.RawPort).Split(' '));
+                Assert.True(Environment.ExitCode == 0, output.ToString());
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+                Console.SetError(oldError);
+                Environment.ExitCode = 0;
+            }
+            for (int i = 0; i < 40; i++)
+            {
+                lock (printer.State.SyncRoot)
+                {
+                    if (done(printer.State))
+                    {
+                        return printer.State;
+                    }
+                }
+                Thread.Sleep(50);
+            }
+            throw new TimeoutException("The printer stand-in did not get what the command sent.");
+        }
+
+        [Fact]
+        public void GraphicCommandStoresTheScaledGraphicOnThePrinter()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, Png(10, 3, (x, y) => Color.Black).ToArray());
+
+            PrinterState state = RunAgainstPrinter("graphic " + path + " -p ADDRESS -n R:LOGO.GRF -x 12 -y 2", s => s.Files.ContainsKey("R:LOGO.GRF"));
+
+            Assert.Equal(new byte[] { 0xFF, 0xF0, 0xFF, 0xF0 }, state.Files["R:LOGO.GRF"]);
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void ConvertFontCommandStoresTheFontOnThePrinterAsTteByItsExtension()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".tte");
+            byte[] font = Encoding.Latin1.GetBytes("\0\u0001~DG^XA! U1 \r\n\u00ff");
+            File.WriteAllBytes(path, font);
+
+            PrinterState state = RunAgainstPrinter("convertfont " + path + " -p ADDRESS", s => s.Files.ContainsKey("E:FONT.TTE"));
+
+            Assert.Equal(font, state.Files["E:FONT.TTE"]);
+            File.Delete(path);
         }
 
         private static readonly RSA CaKey = RSA.Create(2048);
@@ -184,6 +250,21 @@ namespace Zebra.Sdk.Tests
             Assert.Equal(client.ExportCertificatePem(), info.ClientCertificate);
             Assert.Equal(Ca.ExportCertificatePem(), info.GetCaChain());
             Assert.Null(info.PrivateKey);
+        }
+
+        [Fact]
+        public void CertificateCommandStoresCertificatesKeyAndKeyPasswordOnThePrinter()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, Pkcs12("secret", out X509Certificate2 clientB));
+
+            PrinterState state = RunAgainstPrinter("certificate -c " + path + " -p ADDRESS -k secret -a b",
+                s => s.Settings.GetValueOrDefault("wlan.private_key_password") == "secret");
+
+            Assert.Equal(clientB.ExportCertificatePem(), Encoding.UTF8.GetString(state.Files["E:CLIENTCERT.NRD"]));
+            Assert.NotNull(X509Certificate2.CreateFromEncryptedPem(clientB.ExportCertificatePem(), Encoding.UTF8.GetString(state.Files["E:CLIENTKEY.NRD"]), "secret"));
+            Assert.Contains(Ca.ExportCertificatePem(), Encoding.UTF8.GetString(state.Files["E:CACERT.NRD"]));
+            File.Delete(path);
         }
     }
 }
