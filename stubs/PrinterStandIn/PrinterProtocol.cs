@@ -88,6 +88,11 @@ namespace PrinterStandIn
             {
                 return files;
             }
+            int backup = HandleBackup(text, replies);
+            if (backup >= 0)
+            {
+                return backup;
+            }
             if (text.StartsWith("! U1 "))
             {
                 int end = text.IndexOf('\n');

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -215,9 +216,7 @@ namespace Zebra.Sdk.Printer
                 {
                     throw new Device.ZebraIllegalArgumentException("File not found on the printer: " + filePath);
                 }
-                byte[] reply = connection.SendAndWaitForResponse(Encoding.UTF8.GetBytes("! U1 do \"file.type\" \"" + filePath + "\"\r\n"),
-                    connection.MaxTimeoutForRead, connection.TimeToWaitForMoreData, null);
-                return reply.Length < 2 ? new byte[0] : reply.AsSpan(1, reply.Length - 2).ToArray();
+                return ReadFile(connection, filePath);
             });
         }
 
@@ -278,6 +277,115 @@ namespace Zebra.Sdk.Printer
             finally
             {
                 connection.Close();
+            }
+        }
+
+        /// <summary>
+        /// Saves a backup of the printer to the zip archive <paramref name="path"/>: all its settings
+        /// ("settings.txt": the printer's answer to "allconfig", one "name=value" a line) and all its
+        /// files (each as "files/DRIVE/NAME.EXT").
+        /// </summary>
+        public static void CreateBackup(string connectionString, string path)
+        {
+            SaveProfile(connectionString, path, name => true);
+        }
+
+        /// <summary>
+        /// Loads the backup <paramref name="path"/> onto the printer: deletes all its files, then stores
+        /// the backup's files and sets its settings. With <paramref name="verbose"/> each step is printed.
+        /// </summary>
+        /// <exception cref="Device.ZebraIllegalArgumentException">If the file is not a backup.</exception>
+        public static void LoadBackup(string connectionString, string path, bool verbose)
+        {
+            LoadProfile(connectionString, path, FileDeletionOption.DELETE_ALL, verbose);
+        }
+
+        /// <summary>
+        /// Saves a profile of the printer to <paramref name="path"/>: as <see cref="CreateBackup"/>, but only
+        /// with the clonable files (see <see cref="FileDeletionOption.DELETE_CLONABLE"/>), so it can be
+        /// loaded onto other printers.
+        /// </summary>
+        public static void CreateProfile(string connectionString, string path)
+        {
+            SaveProfile(connectionString, path, IsClonable);
+        }
+
+        /// <summary>
+        /// Loads the profile (or backup) <paramref name="path"/> onto the printer: deletes the files
+        /// <paramref name="option"/> names, then stores the profile's files and sets its settings. With
+        /// <paramref name="verbose"/> each step is printed.
+        /// </summary>
+        /// <exception cref="Device.ZebraIllegalArgumentException">If the file is not a profile or backup.</exception>
+        public static void LoadProfile(string connectionString, string path, FileDeletionOption option, bool verbose)
+        {
+            Dictionary<string, byte[]> entries = ProfileArchive.Read(path);
+            Run(connectionString, connection =>
+            {
+                StoreFileUtil fileUtil = new StoreFileUtil(connection);
+                foreach (string name in option == FileDeletionOption.DELETE_NONE ? new string[0] : fileUtil.ListFiles(""))
+                {
+                    if (option == FileDeletionOption.DELETE_ALL || IsClonable(name))
+                    {
+                        Report(verbose, "Deleting file " + name);
+                        fileUtil.DeleteFile(name);
+                    }
+                }
+                foreach (KeyValuePair<string, byte[]> file in ProfileArchive.Files(entries))
+                {
+                    Report(verbose, "Storing file " + file.Key);
+                    fileUtil.StoreFileOnPrinter(file.Value, file.Key);
+                }
+                foreach (KeyValuePair<string, string> setting in ProfileArchive.Settings(entries))
+                {
+                    Report(verbose, "Setting " + setting.Key + " to " + setting.Value);
+                    SGD.SET(setting.Key, setting.Value, connection);
+                }
+            });
+        }
+
+        private static void SaveProfile(string connectionString, string path, Func<string, bool> takesFile)
+        {
+            ProfileArchive.Write(path, Query(connectionString, connection =>
+            {
+                Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>();
+                entries[ProfileArchive.SettingsEntry] = Encoding.UTF8.GetBytes(SGD.GET("allconfig", connection));
+                foreach (string name in new StoreFileUtil(connection).ListFiles("").Where(takesFile))
+                {
+                    entries[ProfileArchive.EntryName(name)] = ReadFile(connection, name);
+                }
+                return entries;
+            }));
+        }
+
+        /// <summary>
+        /// True unless <paramref name="name"/> is one of the printer's own certificate and key files.
+        /// </summary>
+        private static bool IsClonable(string name)
+        {
+            return !new[]
+            {
+                Certificate.ZebraCertificateInfo.CLIENT_CERT_NRD_PRINTER_FILE_NAME,
+                Certificate.ZebraCertificateInfo.CA_CERT_NRD_PRINTER_FILE_NAME,
+                Certificate.ZebraCertificateInfo.CLIENT_PRIVATE_KEY_NRD_PRINTER_FILE_NAME,
+            }.Contains(name, StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Returns the contents of the printer's file <paramref name="filePath"/>, which the printer sends
+        /// between quotes in answer to "file.type".
+        /// </summary>
+        private static byte[] ReadFile(Connection connection, string filePath)
+        {
+            byte[] reply = connection.SendAndWaitForResponse(Encoding.UTF8.GetBytes("! U1 do \"file.type\" \"" + filePath + "\"\r\n"),
+                connection.MaxTimeoutForRead, connection.TimeToWaitForMoreData, null);
+            return reply.Length < 2 ? new byte[0] : reply.AsSpan(1, reply.Length - 2).ToArray();
+        }
+
+        private static void Report(bool verbose, string message)
+        {
+            if (verbose)
+            {
+                Console.WriteLine(message);
             }
         }
     }

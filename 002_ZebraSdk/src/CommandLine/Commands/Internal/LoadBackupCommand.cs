@@ -55,10 +55,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
         {
             get
             {
-                // The usage text leaves out the <printer> argument that comes first in the
-                // argument list.
                 return GetDefaultHelpWithCustomUsage($"usage: {CMD_PREFIX} {CommandName} " +
-                    "<backupFile> [<options>]\n");
+                    "<printer> <backupFile> [<options>]\n");
             }
         }
         public override string GetExamples()
