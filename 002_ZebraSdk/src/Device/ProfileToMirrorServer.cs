@@ -25,7 +25,8 @@ namespace Zebra.Sdk.Device
         /// <summary>
         /// Stores the profile's parts on the FTP server <paramref name="serverName"/> ("HOST", "HOST:PORT",
         /// optionally followed by "/FOLDER"), logged in as <paramref name="userName"/>. Returns an error
-        /// message for each part that could not be stored; empty when all arrived.
+        /// message for each part that could not be stored (only the first when the login fails); empty
+        /// when all arrived.
         /// </summary>
         /// <exception cref="ZebraIllegalArgumentException">If the file is not a profile.</exception>
         public List<string> SendToMirrorServer(string serverName, string userName, string password)
@@ -34,46 +35,61 @@ namespace Zebra.Sdk.Device
             List<string> errors = new List<string>();
             foreach (KeyValuePair<string, byte[]> part in ProfileArchive.Read(profilePath))
             {
-                string[] folders = part.Key.Split('/');
-                for (int i = 1; i < folders.Length; i++)
+                try
                 {
-                    // A folder that is already there fails to be made; storing the part reports real failures.
-                    Send(serverName, string.Join("/", folders, 0, i), WebRequestMethods.Ftp.MakeDirectory, null, credentials);
+                    string[] folders = part.Key.Split('/');
+                    for (int i = 1; i < folders.Length; i++)
+                    {
+                        MakeFolder(serverName, string.Join("/", folders, 0, i), credentials);
+                    }
+                    Send(serverName, part.Key, WebRequestMethods.Ftp.UploadFile, part.Value, credentials);
                 }
-                string error = Send(serverName, part.Key, WebRequestMethods.Ftp.UploadFile, part.Value, credentials);
-                if (error != null)
+                catch (WebException e)
                 {
-                    errors.Add("Could not send " + part.Key + ": " + error);
+                    errors.Add("Could not send " + part.Key + ": " + e.Message);
+                    if (NotLoggedIn(e))
+                    {
+                        break;
+                    }
                 }
             }
             return errors;
         }
 
+        private static void MakeFolder(string serverName, string path, NetworkCredential credentials)
+        {
+            try
+            {
+                Send(serverName, path, WebRequestMethods.Ftp.MakeDirectory, null, credentials);
+            }
+            catch (WebException e) when (!NotLoggedIn(e))
+            {
+                // A folder already there cannot be made again; storing the part reports what really fails.
+            }
+        }
+
+        private static bool NotLoggedIn(WebException e)
+        {
+            return (e.Response as FtpWebResponse)?.StatusCode == FtpStatusCode.NotLoggedIn;
+        }
+
         /// <summary>
         /// Runs the FTP <paramref name="method"/> on <paramref name="path"/>, sending <paramref name="contents"/>
-        /// when given; returns the failure's message, null on success.
+        /// when given.
         /// </summary>
-        private static string Send(string serverName, string path, string method, byte[] contents, NetworkCredential credentials)
+        private static void Send(string serverName, string path, string method, byte[] contents, NetworkCredential credentials)
         {
             FtpWebRequest request = (FtpWebRequest)WebRequest.Create("ftp://" + serverName + "/" + path);
             request.Method = method;
             request.Credentials = credentials;
-            try
+            if (contents != null)
             {
-                if (contents != null)
+                using (Stream stream = request.GetRequestStream())
                 {
-                    using (Stream stream = request.GetRequestStream())
-                    {
-                        stream.Write(contents, 0, contents.Length);
-                    }
+                    stream.Write(contents, 0, contents.Length);
                 }
-                request.GetResponse().Dispose();
-                return null;
             }
-            catch (WebException e)
-            {
-                return e.Message;
-            }
+            request.GetResponse().Dispose();
         }
     }
 }
