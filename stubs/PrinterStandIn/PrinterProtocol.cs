@@ -88,10 +88,17 @@ namespace PrinterStandIn
             {
                 return files;
             }
+<<<<<<< HEAD
             int downloads = HandleDownloads(text);
             if (downloads >= 0)
             {
                 return downloads;
+=======
+            int backup = HandleBackup(text, replies);
+            if (backup >= 0)
+            {
+                return backup;
+>>>>>>> profiles
             }
             if (text.StartsWith("! U1 "))
             {
