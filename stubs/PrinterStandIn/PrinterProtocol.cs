@@ -88,17 +88,15 @@ namespace PrinterStandIn
             {
                 return files;
             }
-<<<<<<< HEAD
             int downloads = HandleDownloads(text);
             if (downloads >= 0)
             {
                 return downloads;
-=======
+            }
             int backup = HandleBackup(text, replies);
             if (backup >= 0)
             {
                 return backup;
->>>>>>> profiles
             }
             if (text.StartsWith("! U1 "))
             {
