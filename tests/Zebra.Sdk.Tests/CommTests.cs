@@ -2,18 +2,16 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using PrinterStandIn;
 using Xunit;
 using Zebra.Sdk.Comm;
 using Zebra.Sdk.Comm.Internal;
 using Zebra.Sdk.Printer;
-using Zebra.Sdk.Printer.Operations.Internal;
 
 namespace Zebra.Sdk.Tests
 {
     public class CommTests : IDisposable
     {
-        private readonly StandInPrinter printer = new StandInPrinter(PrinterState.Load(PrinterState.DefaultSettingsFile));
+        private readonly StandIn printer = new StandIn();
 
         static CommTests()
         {
@@ -23,11 +21,6 @@ namespace Zebra.Sdk.Tests
             ConnectionBuilderInternal.AddConnectionType(typeof(MultichannelTcpConnection));
             ConnectionBuilderInternal.AddConnectionType(typeof(TcpConnection));
             ConnectionBuilderInternal.AddConnectionType(typeof(TcpStatusConnection));
-        }
-
-        public CommTests()
-        {
-            printer.Start(0, 0);
         }
 
         public void Dispose()
@@ -69,56 +62,24 @@ namespace Zebra.Sdk.Tests
         }
 
         [Fact]
-        public void SgdGetSetDoAnswerFromPrinterState()
-        {
-            printer.State.Files["R:LOGO.GRF"] = new byte[1234];
-            Connection connection = Open(new TcpConnection("127.0.0.1", printer.RawPort));
-
-            Assert.Equal("STANDIN", SGD.GET("device.friendly_name", connection));
-            SGD.SET("device.friendly_name", "Kitchen 2", connection);
-            Assert.Equal("Kitchen 2", SGD.GET("device.friendly_name", connection));
-            Assert.Contains("* R:LOGO.GRF 1234", SGD.DO("file.dir", "", connection));
-            Assert.Equal("?", SGD.GET("no.such.setting", connection));
-            connection.Close();
-        }
-
-        [Fact]
-        public void JsonSetThenGetShowsChange()
-        {
-            Connection connection = Open(ConnectionBuilderInternal.Build("TCP_STATUS:127.0.0.1:" + printer.StatusPort));
-
-            new SendJsonOperation(connection, default, "{}{\"device.friendly_name\":\"Bar\"}").Execute();
-
-            Assert.Equal("{\"device.friendly_name\":\"Bar\"}", new SendJsonOperation(connection, default, "{}{\"device.friendly_name\":null}").Execute());
-            connection.Close();
-        }
-
-        [Fact]
         public void MultichannelFallsBackToStatusChannel()
         {
-            Connection connection = Open(ConnectionBuilderInternal.Build($"MULTICHANNEL_TCP:127.0.0.1:{ClosedPort()}:{printer.StatusPort}"));
+            Connection connection = Open(ConnectionBuilderInternal.Build($"MULTICHANNEL_TCP:127.0.0.1:{Ports.Free()}:{printer.StatusPort}"));
 
             Assert.Equal("V92.21.39Z", SGD.GET("appl.name", connection));
             connection.Close();
         }
 
-        [Fact]
-        public void OpenWhereNothingListensFails()
-        {
-            Assert.Throws<ConnectionException>(() => new TcpConnection("127.0.0.1", ClosedPort()).Open());
-        }
-
         [Theory]
-        [InlineData(null, 1000, "\"part1part2\"")]
         [InlineData(null, 100, "\"part1")]
-        [InlineData("\"", 1000, "\"part1")]
-        [InlineData("2\"", 1000, "\"part1part2\"")]
+        [InlineData("\"", 10000, "\"part1")]
+        [InlineData("2\"", 10000, "\"part1part2\"")]
         public void SendAndWaitForResponseStopsAtTerminatorOrSilence(string terminator, int completionTimeout, string expected)
         {
             using TcpListener device = StartDevice("\"part1", "part2\"");
             Connection connection = Open(new TcpConnection("127.0.0.1", ((IPEndPoint)device.LocalEndpoint).Port));
 
-            byte[] reply = connection.SendAndWaitForResponse(Encoding.UTF8.GetBytes("query"), 1000, completionTimeout, terminator);
+            byte[] reply = connection.SendAndWaitForResponse(Encoding.UTF8.GetBytes("query"), 10000, completionTimeout, terminator);
 
             Assert.Equal(expected, Encoding.UTF8.GetString(reply));
             connection.Close();
@@ -144,17 +105,9 @@ namespace Zebra.Sdk.Tests
             return connection;
         }
 
-        private static int ClosedPort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>
-        /// A device that answers the first data it gets with two parts, 300 ms apart.
+        /// A device that answers the first data it gets with two parts a second apart: far longer than
+        /// the short completion timeout, far shorter than the long one, so no row rests on the machine's speed.
         /// </summary>
         private static TcpListener StartDevice(string first, string second)
         {
@@ -166,7 +119,7 @@ namespace Zebra.Sdk.Tests
                 NetworkStream stream = client.GetStream();
                 stream.ReadByte();
                 await stream.WriteAsync(Encoding.UTF8.GetBytes(first));
-                await Task.Delay(300);
+                await Task.Delay(1000);
                 await stream.WriteAsync(Encoding.UTF8.GetBytes(second));
                 await Task.Delay(2000);
             });

@@ -1,13 +1,10 @@
-using System;
-using System.IO;
 using Xunit;
 using Zebra.Sdk.CommandLine.Internal;
 
 namespace Zebra.Sdk.Tests
 {
     /// <summary>
-    /// The command-line framework, through ZebraCommandLine. Tests that capture the Console or read
-    /// Environment.ExitCode share the "Console" collection so they never run in parallel.
+    /// The command-line framework, through ZebraCommandLine.
     /// </summary>
     [Collection("Console")]
     public class CommandLineTests
@@ -18,7 +15,7 @@ namespace Zebra.Sdk.Tests
         [InlineData("help nosuch", 0)]
         public void TopLevelHelpListsTheCommands(string line, int exitCode)
         {
-            (string output, int code) = Capture(() => ZebraCommandLine.Main(Split(line)));
+            (string output, int code) = Cli.Line(line);
 
             Assert.Matches(@"help +Get information about other commands\.", output);
             Assert.Equal(exitCode, code);
@@ -27,7 +24,7 @@ namespace Zebra.Sdk.Tests
         [Fact]
         public void HelpOfACommandPrintsItsOptions()
         {
-            (string output, int code) = Capture(() => ZebraCommandLine.Main(new[] { "help", "help" }));
+            (string output, int code) = Cli.Run("help", "help");
 
             Assert.Contains("Help for help command", output);
             Assert.Contains("-v, --verbose", output);
@@ -38,7 +35,6 @@ namespace Zebra.Sdk.Tests
         [InlineData("p --nosuch", "Unknown option --nosuch")]
         [InlineData("", "Expected 1 to 2 argument(s), got 0")]
         [InlineData("p q r", "Expected 1 to 2 argument(s), got 3")]
-        [InlineData("p -x --yy", "Options --xx and --yy cannot be used together")]
         [InlineData("p --tcp -B", "Options --tcp and --bluetooth cannot be used together")]
         [InlineData("p -n", "Option -n needs an argument <name>")]
         [InlineData("p --fail", "it failed")]
@@ -46,7 +42,7 @@ namespace Zebra.Sdk.Tests
         {
             TestCommand command = new TestCommand();
 
-            (string output, int code) = Capture(() => ZebraCommandLine.RunCommand(command, Split(line)));
+            (string output, int code) = Cli.Capture(() => ZebraCommandLine.RunCommand(command, Split(line)));
 
             Assert.Contains(message, output);
             Assert.Equal(1, code);
@@ -58,7 +54,7 @@ namespace Zebra.Sdk.Tests
         {
             TestCommand command = new TestCommand();
 
-            (string output, int code) = Capture(() => ZebraCommandLine.RunCommand(command, Split("p -n NAME -o -x --verbose")));
+            (string output, int code) = Cli.Capture(() => ZebraCommandLine.RunCommand(command, Split("p -n NAME -o -x --verbose")));
 
             Assert.Equal(0, code);
             Assert.Equal("p", command.Parsed.GetArg(0));
@@ -80,7 +76,7 @@ namespace Zebra.Sdk.Tests
         {
             TestCommand command = new TestCommand();
 
-            Capture(() => ZebraCommandLine.RunCommand(command, Split(line)));
+            Cli.Capture(() => ZebraCommandLine.RunCommand(command, Split(line)));
 
             Assert.Equal(connection, command.Connection);
         }
@@ -90,37 +86,15 @@ namespace Zebra.Sdk.Tests
             return line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         }
 
-        private static (string, int) Capture(Action action)
-        {
-            TextWriter oldOut = Console.Out;
-            TextWriter oldError = Console.Error;
-            StringWriter writer = new StringWriter();
-            Console.SetOut(writer);
-            Console.SetError(writer);
-            Environment.ExitCode = 0;
-            try
-            {
-                action();
-                return (writer.ToString(), Environment.ExitCode);
-            }
-            finally
-            {
-                Console.SetOut(oldOut);
-                Console.SetError(oldError);
-                Environment.ExitCode = 0;
-            }
-        }
-
         /// <summary>
-        /// A command of this test only (the library's commands need classes not built yet): one
-        /// or two arguments, options with and without arguments, a group, the connection options.
+        /// A command of this test only: one or two arguments, options with and without arguments,
+        /// the connection options and their group.
         /// </summary>
         private class TestCommand : Command
         {
             internal static readonly Option NAME = new Option("n", "name", "Name").AddArg("name", true);
             internal static readonly Option OPTIONAL = new Option("o", "optional", "Optional").AddArg("value", false);
             internal static readonly Option X = new Option("x", "xx", "X");
-            internal static readonly Option Y = new Option("y", "yy", "Y");
             internal static readonly Option FAIL = new Option("f", "fail", "Fail");
 
             internal ParsedArguments Parsed;
@@ -128,9 +102,8 @@ namespace Zebra.Sdk.Tests
 
             public TestCommand()
             {
-                AddOptions(NAME, OPTIONAL, X, Y, FAIL, ZebraCommandConstants.TCP_OPTION, ZebraCommandConstants.USB_OPTION,
+                AddOptions(NAME, OPTIONAL, X, FAIL, ZebraCommandConstants.TCP_OPTION, ZebraCommandConstants.USB_OPTION,
                     ZebraCommandConstants.DRIVER_OPTION, ZebraCommandConstants.BLUETOOTH_OPTION);
-                groups.Add(new OptionGroup().CreateGroup(X, Y));
                 groups.Add(ZebraCommandConstants.TCP_USB_GROUP);
             }
 

@@ -69,7 +69,7 @@ namespace Zebra.Sdk.Tests
             CommandLineDiscoHandler handler = new CommandLineDiscoHandler(xml, json);
             DiscoveredPrinterNetwork printer = new DiscoveredPrinterNetwork("127.0.0.1", Reply("MODEL", "<M&>"));
 
-            (string output, _) = Capture(() =>
+            (string output, _) = Cli.Capture(() =>
             {
                 handler.FoundPrinter(printer);
                 handler.FoundPrinter(printer);
@@ -100,7 +100,7 @@ namespace Zebra.Sdk.Tests
         [InlineData("-s 127.0.0", "Invalid subnet range '127.0.0'", 1)]
         public void DiscoverCommandFindsTheStandIn(string arguments, string expected, int exitCode)
         {
-            (string output, int code) = Capture(() => ZebraCommandLine.Main(("discover -t 300 " + arguments).Split(' ')));
+            (string output, int code) = Cli.Line("discover -t 300 " + arguments);
 
             if (expected == "")
             {
@@ -122,27 +122,6 @@ namespace Zebra.Sdk.Tests
                 reply.AddRange(value);
             }
             return reply.ToArray();
-        }
-
-        private static (string, int) Capture(Action action)
-        {
-            TextWriter oldOut = Console.Out;
-            TextWriter oldError = Console.Error;
-            StringWriter writer = new StringWriter();
-            Console.SetOut(writer);
-            Console.SetError(writer);
-            Environment.ExitCode = 0;
-            try
-            {
-                action();
-                return (writer.ToString(), Environment.ExitCode);
-            }
-            finally
-            {
-                Console.SetOut(oldOut);
-                Console.SetError(oldError);
-                Environment.ExitCode = 0;
-            }
         }
     }
 }

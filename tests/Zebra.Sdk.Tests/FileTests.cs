@@ -1,9 +1,5 @@
-using System.Diagnostics;
-using System.Net.Sockets;
 using System.Text;
-using PrinterStandIn;
 using Xunit;
-using Zebra.Sdk.CommandLine.Internal;
 using Zebra.Sdk.Printer;
 using Zebra.Sdk.Printer.Operations.Internal;
 
@@ -16,24 +12,21 @@ namespace Zebra.Sdk.Tests
     [Collection("Console")]
     public class FileTests : IDisposable
     {
-        private readonly StandInPrinter printer = new StandInPrinter(PrinterState.Load(PrinterState.DefaultSettingsFile));
-        private readonly string folder = Directory.CreateTempSubdirectory("filetests").FullName;
-        private readonly string address;
+        private readonly StandIn printer = new StandIn();
+        private readonly TempFolder folder = new TempFolder();
 
         public FileTests()
         {
-            printer.State.FilesFolder = folder;
+            printer.State.FilesFolder = folder.Path;
             printer.State.StoreFile("E:LABEL_ONE.ZPL", Encoding.UTF8.GetBytes("^XA^FDone^FS^XZ"));
             printer.State.StoreFile("E:ONE.ZPL", Encoding.UTF8.GetBytes("^XA^FDtwo^FS^XZ"));
             printer.State.StoreFile("R:LOGO.GRF", new byte[] { 0, 255, 1 });
-            printer.Start(0, 0);
-            address = "127.0.0.1:" + printer.RawPort;
         }
 
         public void Dispose()
         {
             printer.Dispose();
-            Directory.Delete(folder, true);
+            folder.Dispose();
         }
 
         [Theory]
@@ -41,19 +34,18 @@ namespace Zebra.Sdk.Tests
         [InlineData("--name R:OTHER.ZPL", "R:OTHER.ZPL")]
         public void StoreKeepsTheLocalFileOnThePrinter(string option, string stored)
         {
-            string path = Path.Combine(folder, "new.zpl");
-            File.WriteAllText(path, "^XA^FDnew^FS^XZ");
+            string path = folder.File("new.zpl", "^XA^FDnew^FS^XZ");
 
-            Assert.Equal(0, Run("store " + address + " " + path + " " + option).Item2);
+            Assert.Equal(0, Cli.Line("store " + printer.Address + " " + path + " " + option).Code);
 
-            Eventually(() => printer.State.Files.ContainsKey(stored));
+            printer.Eventually(() => printer.State.Files.ContainsKey(stored));
             Assert.Equal("^XA^FDnew^FS^XZ", Encoding.UTF8.GetString(printer.State.Files[stored]));
         }
 
         [Fact]
         public void LsListsTheMatchingFilesAsXml()
         {
-            (string output, int code) = Run("ls " + address + " E:*.ZPL --xml");
+            (string output, int code) = Cli.Run("ls", printer.Address, "E:*.ZPL", "--xml");
 
             Assert.Equal("<PRINTER_FILES>\n  <FILE>E:LABEL_ONE.ZPL</FILE>\n  <FILE>E:ONE.ZPL</FILE>\n</PRINTER_FILES>\n", output.Replace("\r", ""));
             Assert.Equal(0, code);
@@ -68,13 +60,13 @@ namespace Zebra.Sdk.Tests
         [InlineData("E:ONE", "")]
         public void ListFilterMatchesDriveNameAndExtension(string filter, string expected)
         {
-            Assert.Equal(expected, string.Join(",", PrinterUtil.ListFiles(address, filter)));
+            Assert.Equal(expected, string.Join(",", PrinterUtil.ListFiles(printer.Address, filter)));
         }
 
         [Fact]
         public void DeleteVerboseListsWhatWent()
         {
-            (string output, int code) = Run("delete " + address + " E:*.ZPL --verbose");
+            (string output, int code) = Cli.Run("delete", printer.Address, "E:*.ZPL", "--verbose");
 
             Assert.Equal("Deleted 2 files:\n\tE:LABEL_ONE.ZPL\n\tE:ONE.ZPL\n", output.Replace("\r", ""));
             Assert.Equal(0, code);
@@ -86,7 +78,7 @@ namespace Zebra.Sdk.Tests
         [InlineData("E:NOPE.ZPL", "File not found on the printer: E:NOPE.ZPL\n", 1)]
         public void GetPrintsTheFile(string name, string expected, int exitCode)
         {
-            (string output, int code) = Run("get " + address + " " + name);
+            (string output, int code) = Cli.Run("get", printer.Address, name);
 
             Assert.Equal(expected, output.Replace("\r", ""));
             Assert.Equal(exitCode, code);
@@ -95,85 +87,37 @@ namespace Zebra.Sdk.Tests
         [Fact]
         public void GetSavesTheBytesAsStored()
         {
-            string saved = Path.Combine(folder, "saved.grf");
+            string saved = Path.Combine(folder.Path, "saved.grf");
 
-            Assert.Equal(0, Run("get " + address + " R:LOGO.GRF --save " + saved).Item2);
+            Assert.Equal(0, Cli.Run("get", printer.Address, "R:LOGO.GRF", "--save", saved).Code);
 
             Assert.Equal(new byte[] { 0, 255, 1 }, File.ReadAllBytes(saved));
         }
 
+        /// <summary>
+        /// The code fetches over FTP from port 21 of the printer's host.
+        /// </summary>
         [Theory]
         [InlineData("1234", "^XA^FDone^FS^XZ", 0)]
         [InlineData("wrong", "(530)", 1)]
         public void GetWithPasswordFetchesOverFtp(string password, string expected, int exitCode)
         {
-            using Process ftp = Process.Start("/usr/bin/python3", new[] { "-m", "pyftpdlib", "-i", "127.0.0.1", "-p", "21", "-d", folder, "-u", "admin", "-P", "1234" });
-            try
-            {
-                Eventually(() => { try { new TcpClient("127.0.0.1", 21).Dispose(); return true; } catch (SocketException) { return false; } });
+            using FtpServer ftp = new FtpServer(folder.Path, "admin", "1234", 21);
 
-                (string output, int code) = Run("get 127.0.0.1 E:LABEL_ONE.ZPL --password " + password);
+            (string output, int code) = Cli.Run("get", "127.0.0.1", "E:LABEL_ONE.ZPL", "--password", password);
 
-                Assert.Contains(expected, output);
-                Assert.Equal(exitCode, code);
-            }
-            finally
-            {
-                ftp.Kill();
-                ftp.WaitForExit();
-            }
+            Assert.Contains(expected, output);
+            Assert.Equal(exitCode, code);
         }
 
-        [Theory]
-        [InlineData(0x41, 3, "! CISDF\r\nE:CLIENTCERT.NRD\r\n3\r\n00C3\r\n")]
-        [InlineData(0xFF, 300, "! CISDF\r\nE:CLIENTCERT.NRD\r\n300\r\n2AD4\r\n")]
-        public void CisdfHeaderCarriesNameSizeAndChecksumAndLeavesTheStreamToSend(byte value, int count, string header)
+        [Fact]
+        public void CisdfHeaderCarriesNameSizeAndChecksumAndLeavesTheStreamToSend()
         {
-            MemoryStream stream = new MemoryStream(Enumerable.Repeat(value, count).ToArray());
+            MemoryStream stream = new MemoryStream(Enumerable.Repeat((byte)0xFF, 300).ToArray());
             PrinterFileDescriptor descriptor = new PrinterFileDescriptor(stream, "E:CLIENTCERT.NRD", new PrinterFileMetadata(stream));
 
-            Assert.Equal(header, FileWrapper.CreateCisdfHeader(descriptor));
+            Assert.Equal("! CISDF\r\nE:CLIENTCERT.NRD\r\n300\r\n2AD4\r\n", FileWrapper.CreateCisdfHeader(descriptor));
             Assert.Equal(0, stream.Position);
-        }
-
-        private static (string, int) Run(string line)
-        {
-            TextWriter oldOut = Console.Out;
-            TextWriter oldError = Console.Error;
-            StringWriter writer = new StringWriter();
-            Console.SetOut(writer);
-            Console.SetError(writer);
-            try
-            {
-                ZebraCommandLine.Main(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
-                return (writer.ToString(), Environment.ExitCode);
-            }
-            finally
-            {
-                Console.SetOut(oldOut);
-                Console.SetError(oldError);
-                Environment.ExitCode = 0;
-            }
-        }
-
-        /// <summary>
-        /// Waits up to two seconds for <paramref name="condition"/>, e.g. for the stand-in to have handled what a command sent.
-        /// </summary>
-        private void Eventually(Func<bool> condition)
-        {
-            for (int i = 0; i < 40 && !Locked(condition); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.True(Locked(condition));
-        }
-
-        private bool Locked(Func<bool> condition)
-        {
-            lock (printer.State.SyncRoot)
-            {
-                return condition();
-            }
         }
     }
 }

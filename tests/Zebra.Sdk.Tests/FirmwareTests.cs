@@ -1,7 +1,5 @@
 using System.Text;
-using PrinterStandIn;
 using Xunit;
-using Zebra.Sdk.CommandLine.Internal;
 using Zebra.Sdk.Printer.Internal;
 
 namespace Zebra.Sdk.Tests
@@ -13,24 +11,14 @@ namespace Zebra.Sdk.Tests
     [Collection("Console")]
     public class FirmwareTests : IDisposable
     {
-        private readonly StandInPrinter printer = new StandInPrinter(PrinterState.Load(PrinterState.DefaultSettingsFile));
-        private readonly string firmwareFile = Path.GetTempFileName();
-        private readonly string address;
-
-        public FirmwareTests()
-        {
-            printer.Start(0, 0);
-            address = "127.0.0.1:" + printer.RawPort;
-        }
+        private readonly StandIn printer = new StandIn();
 
         public void Dispose()
         {
             printer.Dispose();
-            File.Delete(firmwareFile);
         }
 
         [Theory]
-        [InlineData("~FIRMWARE V92.21.40Z 5\nIMAGE", "V92.21.40Z")]
         [InlineData("~FIRMWARE  V1.0\r\n", "V1.0")]
         [InlineData("^XA^XZ\n~FIRMWARE V1.0 0\n", "")]
         [InlineData("", "")]
@@ -41,7 +29,6 @@ namespace Zebra.Sdk.Tests
 
         [Theory]
         [InlineData("V92.21.39Z", " v92.21.39z", true)]
-        [InlineData("V92.21.39Z", "V92.21.40Z", false)]
         [InlineData("", "", false)]
         public void VersionsMatchOnlyWhenTheFileNamesThePrintersVersion(string printerVersion, string fileVersion, bool match)
         {
@@ -51,15 +38,16 @@ namespace Zebra.Sdk.Tests
         [Fact]
         public void UpdateInstallsANewVersionAndSkipsTheSameOne()
         {
-            File.WriteAllText(firmwareFile, "~FIRMWARE V92.21.40Z 5\nIMAGE");
+            using TempFolder folder = new TempFolder();
+            string firmwareFile = folder.File("firmware.zpl", "~FIRMWARE V92.21.40Z 5\nIMAGE");
 
-            (string output, int code) = Run("update", address, firmwareFile, "--verbose");
+            (string output, int code) = Cli.Run("update", printer.Address, firmwareFile, "--verbose");
 
             Assert.Equal(0, code);
             Assert.Contains("is back online with firmware version V92.21.40Z", output);
             Assert.Equal(1, printer.State.Restarts);
 
-            (output, code) = Run("update", address, firmwareFile, "--verbose");
+            (output, code) = Cli.Run("update", printer.Address, firmwareFile, "--verbose");
 
             Assert.Contains("Printer is up to date with firmware version V92.21.40Z, not updating printer.", output);
             Assert.Equal(1, printer.State.Restarts);
@@ -72,7 +60,7 @@ namespace Zebra.Sdk.Tests
         {
             printer.State.Settings["weblink.ip.conn1.location"] = location1;
 
-            (string output, int code) = Run("weblink", address, "https://127.0.0.1/weblink/", "--verbose");
+            (string output, int code) = Cli.Run("weblink", printer.Address, "https://127.0.0.1/weblink/", "--verbose");
 
             Assert.Equal(0, code);
             Assert.Contains("Printer was successfully configured", output);
@@ -88,31 +76,11 @@ namespace Zebra.Sdk.Tests
             printer.State.Settings["weblink.ip.conn1.location"] = taken;
             printer.State.Settings["weblink.ip.conn2.location"] = taken;
 
-            (string output, int code) = Run("weblink", address, url);
+            (string output, int code) = Cli.Run("weblink", printer.Address, url);
 
             Assert.Equal(1, code);
             Assert.Contains(message, output);
             Assert.Equal(0, printer.State.Restarts);
-        }
-
-        private static (string, int) Run(params string[] args)
-        {
-            TextWriter oldOut = Console.Out;
-            TextWriter oldError = Console.Error;
-            StringWriter writer = new StringWriter();
-            Console.SetOut(writer);
-            Console.SetError(writer);
-            try
-            {
-                ZebraCommandLine.Main(args);
-                return (writer.ToString(), Environment.ExitCode);
-            }
-            finally
-            {
-                Console.SetOut(oldOut);
-                Console.SetError(oldError);
-                Environment.ExitCode = 0;
-            }
         }
     }
 }

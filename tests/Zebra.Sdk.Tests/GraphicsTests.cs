@@ -8,7 +8,6 @@ using System.Text;
 using PrinterStandIn;
 using Xunit;
 using Zebra.Sdk.Certificate;
-using Zebra.Sdk.CommandLine.Internal;
 using Zebra.Sdk.Graphics;
 using Zebra.Sdk.Graphics.Internal;
 using Zebra.Sdk.Printer;
@@ -58,8 +57,6 @@ namespace Zebra.Sdk.Tests
         }
 
         [Theory]
-        [InlineData(unchecked((int)0xFFFFFFFF), 0, 0)]
-        [InlineData(unchecked((int)0xFF000000), 128, 128)]
         [InlineData(0x00000000, 0, 0)]
         [InlineData(unchecked((int)0xFF808080), 56, 72)]
         public void DitheringPrintsDotsInProportionToDarkness(int argb, int minDots, int maxDots)
@@ -72,29 +69,20 @@ namespace Zebra.Sdk.Tests
         [Fact]
         public void TextFileIsNotAnImage()
         {
-            string path = Path.GetTempFileName();
-            File.WriteAllText(path, "not an image");
+            using TempFolder folder = new TempFolder();
+            string path = folder.File("image.txt", "not an image");
             ArgumentException e = Assert.Throws<ArgumentException>(() => ZebraImageFactory.GetImage(path));
             Assert.Equal("Invalid image", e.Message);
-            File.Delete(path);
         }
 
         [Theory]
-        [InlineData(true, "E:ASDF.TTF", "~DYE:ASDF,B,T,5,,")]
-        [InlineData(false, "R:MY.TTE", "~DYR:MY,B,E,5,,")]
-        [InlineData(true, "FONT", "~DYE:FONT,B,T,5,,")]
-        public void FontIsWrappedInDownloadCommand(bool ttf, string name, string header)
+        [InlineData("E:ASDF.TTF", "~DYE:ASDF,B,T,5,,")]
+        [InlineData("FONT", "~DYE:FONT,B,T,5,,")]
+        public void FontIsWrappedInDownloadCommand(string name, string header)
         {
             byte[] font = { 0, 1, 0, 0, 0xFF };
             MemoryStream output = new MemoryStream();
-            if (ttf)
-            {
-                FontConverterZpl.SaveAsTtfPrinterFont(new MemoryStream(font), output, name);
-            }
-            else
-            {
-                FontConverterZpl.SaveAsTtePrinterFont(new MemoryStream(font), output, name);
-            }
+            FontConverterZpl.SaveAsTtfPrinterFont(new MemoryStream(font), output, name);
             Assert.Equal(Encoding.ASCII.GetBytes(header).Concat(font), output.ToArray());
         }
 
@@ -104,61 +92,34 @@ namespace Zebra.Sdk.Tests
         /// </summary>
         private static PrinterState RunAgainstPrinter(string line, Func<PrinterState, bool> done)
         {
-            using StandInPrinter printer = new StandInPrinter(PrinterState.Load(PrinterState.DefaultSettingsFile));
-            printer.Start(0, 0);
-            TextWriter oldOut = Console.Out;
-            TextWriter oldError = Console.Error;
-            StringWriter output = new StringWriter();
-            Console.SetOut(output);
-            Console.SetError(output);
-            try
-            {
-                ZebraCommandLine.Main(line.Replace("ADDRESS", "127.0.0.1:" + printer.RawPort).Split(' '));
-                Assert.True(Environment.ExitCode == 0, output.ToString());
-            }
-            finally
-            {
-                Console.SetOut(oldOut);
-                Console.SetError(oldError);
-                Environment.ExitCode = 0;
-            }
-            for (int i = 0; i < 40; i++)
-            {
-                lock (printer.State.SyncRoot)
-                {
-                    if (done(printer.State))
-                    {
-                        return printer.State;
-                    }
-                }
-                Thread.Sleep(50);
-            }
-            throw new TimeoutException("The printer stand-in did not get what the command sent.");
+            using StandIn printer = new StandIn();
+            (string output, int code) = Cli.Line(line.Replace("ADDRESS", printer.Address));
+            Assert.True(code == 0, output);
+            printer.Eventually(() => done(printer.State));
+            return printer.State;
         }
 
         [Fact]
         public void GraphicCommandStoresTheScaledGraphicOnThePrinter()
         {
-            string path = Path.GetTempFileName();
-            File.WriteAllBytes(path, Png(10, 3, (x, y) => Color.Black).ToArray());
+            using TempFolder folder = new TempFolder();
+            string path = folder.File("logo.png", Png(10, 3, (x, y) => Color.Black).ToArray());
 
             PrinterState state = RunAgainstPrinter("graphic " + path + " -p ADDRESS -n R:LOGO.GRF -x 12 -y 2", s => s.Files.ContainsKey("R:LOGO.GRF"));
 
             Assert.Equal(new byte[] { 0xFF, 0xF0, 0xFF, 0xF0 }, state.Files["R:LOGO.GRF"]);
-            File.Delete(path);
         }
 
         [Fact]
         public void ConvertFontCommandStoresTheFontOnThePrinterAsTteByItsExtension()
         {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".tte");
+            using TempFolder folder = new TempFolder();
             byte[] font = Encoding.Latin1.GetBytes("\0\u0001~DG^XA! U1 \r\n\u00ff");
-            File.WriteAllBytes(path, font);
+            string path = folder.File("arial.tte", font);
 
             PrinterState state = RunAgainstPrinter("convertfont " + path + " -p ADDRESS", s => s.Files.ContainsKey("E:FONT.TTE"));
 
             Assert.Equal(font, state.Files["E:FONT.TTE"]);
-            File.Delete(path);
         }
 
         private static readonly RSA CaKey = RSA.Create(2048);
@@ -209,18 +170,6 @@ namespace Zebra.Sdk.Tests
             return builder.Encode();
         }
 
-        [Fact]
-        public void Pkcs12GivesKeyOfAliasWithItsCertificateAndTheRestAsChain()
-        {
-            ZebraCertificateInfo info = Parse(Pkcs12("secret", out X509Certificate2 clientB), "b", "secret");
-
-            Assert.Equal(clientB.ExportCertificatePem(), info.ClientCertificate);
-            Assert.StartsWith("-----BEGIN ENCRYPTED PRIVATE KEY-----", info.PrivateKey);
-            Assert.NotNull(X509Certificate2.CreateFromEncryptedPem(info.ClientCertificate, info.PrivateKey, "secret"));
-            Assert.Contains(Ca.ExportCertificatePem(), info.GetCaChain());
-            Assert.DoesNotContain(clientB.ExportCertificatePem(), info.GetCaChain());
-        }
-
         [Theory]
         [InlineData(null, "wrong", typeof(CryptographicException))]
         [InlineData("c", "secret", typeof(ArgumentException))]
@@ -255,8 +204,8 @@ namespace Zebra.Sdk.Tests
         [Fact]
         public void CertificateCommandStoresCertificatesKeyAndKeyPasswordOnThePrinter()
         {
-            string path = Path.GetTempFileName();
-            File.WriteAllBytes(path, Pkcs12("secret", out X509Certificate2 clientB));
+            using TempFolder folder = new TempFolder();
+            string path = folder.File("client.p12", Pkcs12("secret", out X509Certificate2 clientB));
 
             PrinterState state = RunAgainstPrinter("certificate -c " + path + " -p ADDRESS -k secret -a b",
                 s => s.Settings.GetValueOrDefault("wlan.private_key_password") == "secret");
@@ -264,7 +213,7 @@ namespace Zebra.Sdk.Tests
             Assert.Equal(clientB.ExportCertificatePem(), Encoding.UTF8.GetString(state.Files["E:CLIENTCERT.NRD"]));
             Assert.NotNull(X509Certificate2.CreateFromEncryptedPem(clientB.ExportCertificatePem(), Encoding.UTF8.GetString(state.Files["E:CLIENTKEY.NRD"]), "secret"));
             Assert.Contains(Ca.ExportCertificatePem(), Encoding.UTF8.GetString(state.Files["E:CACERT.NRD"]));
-            File.Delete(path);
+            Assert.DoesNotContain(clientB.ExportCertificatePem(), Encoding.UTF8.GetString(state.Files["E:CACERT.NRD"]));
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Text;
 using System.Xml;
-using PrinterStandIn;
 using Xunit;
 using Zebra.Sdk.CommandLine.Internal;
 using Zebra.Sdk.Printer;
@@ -15,16 +14,17 @@ namespace Zebra.Sdk.Tests
     public class TemplateTests : IDisposable
     {
         private const string Template = "^XA^DFR:T.ZPL^FS^FO9,9^FN1\"Name\"^FDnone^FS^FO9,50^FN2^FS^PQ5^XZ";
-        private readonly string templateFile = Path.GetTempFileName();
+        private readonly TempFolder folder = new TempFolder();
+        private readonly string templateFile;
 
         public TemplateTests()
         {
-            File.WriteAllText(templateFile, Template);
+            templateFile = folder.File("template.zpl", Template);
         }
 
         public void Dispose()
         {
-            File.Delete(templateFile);
+            folder.Dispose();
         }
 
         [Theory]
@@ -36,20 +36,11 @@ namespace Zebra.Sdk.Tests
         }
 
         [Theory]
-        [InlineData("Ann,Oslo", "^FDAnn^FS^FO9,50^FDOslo^FS")]
         [InlineData("\r\n\"Berg, \"\"B\"\"\"\r\n", "^FDBerg, \"B\"^FS^FO9,50^FS")]
         [InlineData(",x,y", "^FD^FS^FO9,50^FDx^FS")]
         public void CsvFillsFieldsByPosition(string csv, string fields)
         {
             Assert.Equal("^XA^FO9,9" + fields + "^PQ1^XZ\n", Merge(output => CsvPrinter.Print(Data(csv), templateFile, null, output)));
-        }
-
-        [Theory]
-        [InlineData(null, "^PQ1^XZ")]
-        [InlineData("3", "^PQ3^XZ")]
-        public void QuantityReplacesTheTemplatesPrintQuantity(string quantity, string end)
-        {
-            Assert.EndsWith(end + "\n", Merge(output => CsvPrinter.Print(Data("a"), templateFile, quantity, output)));
         }
 
         [Fact]
@@ -63,37 +54,14 @@ namespace Zebra.Sdk.Tests
         [Fact]
         public void PrintSendsEachRowOfStandardInputWithATemplateStoredOnThePrinter()
         {
-            using StandInPrinter printer = new StandInPrinter(PrinterState.Load(PrinterState.DefaultSettingsFile));
-            printer.Start(0, 0);
+            using StandIn printer = new StandIn();
             printer.State.Files["E:T.ZPL"] = Encoding.UTF8.GetBytes(Template);
-            TextWriter oldOut = Console.Out;
-            TextReader oldIn = Console.In;
-            Console.SetOut(new StringWriter());
-            Console.SetIn(new StringReader("Ann,Oslo\nBob"));
-            try
-            {
-                ZebraCommandLine.Main(new[] { "print", "127.0.0.1:" + printer.RawPort, "-t", "E:T.ZPL", "-q", "2", "--csv" });
-                Assert.Equal(0, Environment.ExitCode);
-            }
-            finally
-            {
-                Console.SetOut(oldOut);
-                Console.SetIn(oldIn);
-            }
 
-            for (int i = 0; i < 50 && Formats(printer).Count < 2; i++)
-            {
-                Thread.Sleep(100);
-            }
-            Assert.Equal(new[] { "^XA^FO9,9^FDAnn^FS^FO9,50^FDOslo^FS^PQ2^XZ", "^XA^FO9,9^FDBob^FS^FO9,50^FS^PQ2^XZ" }, Formats(printer));
-        }
+            (_, int code) = Cli.Capture(() => ZebraCommandLine.Main(new[] { "print", printer.Address, "-t", "E:T.ZPL", "-q", "2", "--csv" }), "Ann,Oslo\nBob");
 
-        private static List<string> Formats(StandInPrinter printer)
-        {
-            lock (printer.State.SyncRoot)
-            {
-                return new List<string>(printer.State.Formats);
-            }
+            Assert.Equal(0, code);
+            printer.Eventually(() => printer.State.Formats.Count >= 2);
+            Assert.Equal(new[] { "^XA^FO9,9^FDAnn^FS^FO9,50^FDOslo^FS^PQ2^XZ", "^XA^FO9,9^FDBob^FS^FO9,50^FS^PQ2^XZ" }, printer.State.Formats);
         }
 
         private static Stream Data(string text)

@@ -1,11 +1,7 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using Xunit;
 using Zebra.Sdk.Comm;
 using Zebra.Sdk.Comm.Internal;
-using Zebra.Sdk.CommandLine.Internal;
 using Zebra.Sdk.Printer.Discovery;
 
 namespace Zebra.Sdk.Tests
@@ -25,7 +21,7 @@ namespace Zebra.Sdk.Tests
         [InlineData("discover -b", "Operating system not supported for Bluetooth discovery")]
         public void WindowsTransportsAreDeclinedHere(string line, string message)
         {
-            (string output, int code) = Capture(() => ZebraCommandLine.Main(line.Split(' ')));
+            (string output, int code) = Cli.Line(line);
 
             Assert.Contains(message, output);
             Assert.Equal(1, code);
@@ -184,26 +180,6 @@ namespace Zebra.Sdk.Tests
             catch (TargetInvocationException e)
             {
                 throw e.InnerException;
-            }
-        }
-
-        private static (string, int) Capture(Action action)
-        {
-            TextWriter oldOut = Console.Out;
-            TextWriter oldError = Console.Error;
-            StringWriter writer = new StringWriter();
-            Console.SetOut(writer);
-            Console.SetError(writer);
-            try
-            {
-                action();
-                return (writer.ToString(), Environment.ExitCode);
-            }
-            finally
-            {
-                Console.SetOut(oldOut);
-                Console.SetError(oldError);
-                Environment.ExitCode = 0;
             }
         }
 
