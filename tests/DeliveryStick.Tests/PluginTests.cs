@@ -193,10 +193,15 @@ namespace DeliveryStick.Tests
             Assert.Empty(run.Labels(0));
         }
 
+        /// <summary>
+        /// A calibration takes over half a second (the language query waits 500 ms for more data):
+        /// with a shorter period the timer's calls pile up on the thread pool, and on a busy machine
+        /// the stand-in's own reads wait behind them past any bound.
+        /// </summary>
         [Fact]
         public void CalibrationTimerCalibratesAndMenuButtonAlsoPrintsTestLabel()
         {
-            using var run = new PluginRun("ProductPrinterIp", ("CalibrationTimeout", 200));
+            using var run = new PluginRun("ProductPrinterIp", ("CalibrationTimeout", 1000));
             WaitFor(() => run.Printer.State.Calibrations > 0);
             Assert.Empty(run.Labels(0));
 

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -85,16 +84,20 @@ namespace Zebra.Sdk.Tests
             connection.Close();
         }
 
+        /// <summary>
+        /// Timed on Environment.TickCount64, the clock the timeouts are counted on: at least the
+        /// initial timeout, and less than the completion timeout.
+        /// </summary>
         [Fact]
         public void SendAndWaitForResponseGivesUpAfterInitialTimeout()
         {
             Connection connection = Open(new TcpConnection("127.0.0.1", printer.RawPort));
-            Stopwatch watch = Stopwatch.StartNew();
+            long start = Environment.TickCount64;
 
             byte[] reply = connection.SendAndWaitForResponse(Encoding.UTF8.GetBytes("! U1 setvar \"a.b\" \"1\"\r\n"), 300, 5000, null);
 
             Assert.Empty(reply);
-            Assert.InRange(watch.ElapsedMilliseconds, 300, 4900);
+            Assert.InRange(Environment.TickCount64 - start, 300, 4999);
             connection.Close();
         }
 
