@@ -52,6 +52,18 @@ namespace Zebra.Sdk.Tests
         }
 
         [Fact]
+        public void TemplateCommandWritesTheMergedLabels()
+        {
+            string data = folder.File("data.xml", "<l><a><name>Ann</name><FN2>Oslo</FN2></a></l>");
+            string saved = folder.File("out.zpl", "");
+
+            (_, int code) = Cli.Run("template", data, templateFile, "--xml", "--save", saved);
+
+            Assert.Equal(0, code);
+            Assert.Equal("^XA^FO9,9^FDAnn^FS^FO9,50^FDOslo^FS^PQ1^XZ\n", File.ReadAllText(saved));
+        }
+
+        [Fact]
         public void PrintSendsEachRowOfStandardInputWithATemplateStoredOnThePrinter()
         {
             using StandIn printer = new StandIn();
