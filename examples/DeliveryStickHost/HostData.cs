@@ -82,7 +82,7 @@ namespace DeliveryStickHost
     public sealed record KitchenComponent(IProduct Product, decimal Amount) : IKitchenOrderCompoundItemComponent;
 
     /// <summary>
-    /// The input file: the licence modules the host holds, the menu, the orders, and the updates
+    /// The input file: the menu, the orders, and the updates
     /// the host publishes, by name. Items name their product by id; "kind" is "product" (the
     /// default), "modifier" or "compound" (its "product" is the primary component, "secondary"
     /// the optional other one, its "modifiers" the common modifiers).
@@ -94,8 +94,6 @@ namespace DeliveryStickHost
             PropertyNameCaseInsensitive = true,
             Converters = { new JsonStringEnumConverter() },
         };
-
-        public List<int> LicensedModules { get; set; } = new List<int>();
 
         public List<Product> Products { get; set; } = new List<Product>();
 

@@ -2,17 +2,16 @@
 // published updates, menu button, stop) so the plug-in can run here.
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Reflection;
 using LormeDor.Front.Plugin.DeliveryStick;
 using LormeDor.Front.Plugin.DeliveryStick.Properties;
-using Resto.Front.Api.Attributes;
 
 namespace DeliveryStickHost
 {
     /// <summary>
     /// <c>DeliveryStickHost INPUT.json [Setting=Value ...]</c>: sets the plug-in's settings (a list
-    /// setting takes comma-separated values), sets the host's services over the input file, loads
-    /// the plug-in if the file's licences hold its module, then reads commands from the standard
+    /// setting takes comma-separated values), sets the host's services over the input file, creates
+    /// the plug-in (the host's licence check for the plug-in's module is not part of this example: it
+    /// begins behind it), then reads commands from the standard
     /// input: <c>publish NAME</c> publishes the file's update NAME, <c>menu</c> presses the plug-in
     /// menu button, <c>quit</c> or the end of the input stops the plug-in.
     /// </summary>
@@ -33,13 +32,6 @@ namespace DeliveryStickHost
             HostData data = HostData.Load(args[0]);
             Host host = new Host(data.OrdersById(), data.Products, Console.Out);
             host.Install();
-            int module = typeof(DeliveryStickPlugin).GetCustomAttribute<PluginLicenseModuleIdAttribute>().ModuleId;
-            if (!data.LicensedModules.Contains(module))
-            {
-                Console.Error.WriteLine($"No licence for module {module}: the plug-in is not loaded.");
-                return 1;
-            }
-
             using (DeliveryStickPlugin plugin = new DeliveryStickPlugin())
             {
                 string line;
