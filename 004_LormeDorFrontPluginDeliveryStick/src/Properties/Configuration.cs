@@ -185,7 +185,7 @@ namespace LormeDor.Front.Plugin.DeliveryStick.Properties
         /// Base address of the back-office server, ending in a slash.
         /// </summary>
         [global::System.Configuration.UserScopedSetting]
-        [global::System.Configuration.DefaultSettingValue(@"http://127.0.0.1:8080/")]
+        [global::System.Configuration.DefaultSettingValue(@"https://127.0.0.1:8443/")]
         public string IikoAddresServer
         {
             get { return (string)this["IikoAddresServer"]; }
