@@ -77,11 +77,11 @@ namespace DeliveryStickHost
         }
 
         /// <summary>
-        /// Presses the plug-ins menu button with <paramref name="caption"/>, or every one when null.
+        /// Presses every plug-ins menu button.
         /// </summary>
-        public void PressMenuButton(string caption = null)
+        public void PressMenuButton()
         {
-            foreach (var button in MenuButtons.Where(b => caption == null || b.Caption == caption).ToList())
+            foreach (var button in MenuButtons.ToList())
             {
                 console.WriteLine("[menu] " + button.Caption);
                 button.Callback((null, null));

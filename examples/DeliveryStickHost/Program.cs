@@ -42,7 +42,7 @@ namespace DeliveryStickHost
                     {
                         host.PressMenuButton();
                     }
-                    else if (command[0] == "publish" && data.Updates.SingleOrDefault(u => u.Name == command[1].Trim()) is UpdateData update)
+                    else if (command[0] == "publish" && command.Length > 1 && data.Updates.SingleOrDefault(u => u.Name == command[1].Trim()) is UpdateData update)
                     {
                         Console.WriteLine("[host] publish " + update.Name);
                         if (update.KitchenOrder != null)

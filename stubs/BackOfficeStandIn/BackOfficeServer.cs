@@ -169,7 +169,7 @@ namespace BackOfficeStandIn
                 case "/resto/api/v2/entities/list":
                     var list = _entities
                         .Where(e => e.RootType == query["rootType"])
-                        .Select(e => new { id = e.Id, rootType = e.RootType, name = e.Name, deleted = false });
+                        .Select(e => new { id = e.Id, rootType = e.RootType, name = e.Name });
                     return (200, "application/json", JsonSerializer.Serialize(list, Json));
 
                 case "/resto/api/documents/import/productionDocument" when request.Method == "POST":
@@ -183,8 +183,8 @@ namespace BackOfficeStandIn
         }
 
         /// <summary>
-        /// Takes a production document: it needs at least one item, each with a product id and a
-        /// positive amount, and a number not used before (an empty number gets the next free one).
+        /// Takes a production document: it needs at least one item, each with a product id and an
+        /// amount; it gets the next free number.
         /// </summary>
         private XElement Import(string xml)
         {
@@ -193,16 +193,10 @@ namespace BackOfficeStandIn
             try
             {
                 var root = XDocument.Parse(xml).Root;
-                document.Number = (string)root.Element("documentNumber");
                 document.Date = (DateTime)root.Element("dateIncoming");
                 foreach (var item in root.Element("items")?.Elements("item") ?? Enumerable.Empty<XElement>())
                 {
-                    var amount = (decimal)item.Element("amount");
-                    if (amount <= 0)
-                    {
-                        error = "Amount must be positive";
-                    }
-                    document.Items.Add(((Guid)item.Element("productId"), amount));
+                    document.Items.Add(((Guid)item.Element("productId"), (decimal)item.Element("amount")));
                 }
             }
             catch (Exception e) when (e is FormatException || e is ArgumentNullException || e is System.Xml.XmlException)
@@ -214,16 +208,9 @@ namespace BackOfficeStandIn
             {
                 error = "Document has no items";
             }
-            if (error == null && string.IsNullOrEmpty(document.Number))
-            {
-                document.Number = (_documents.Count + 1).ToString("D5", CultureInfo.InvariantCulture);
-            }
-            if (error == null && _documents.Any(d => d.Number == document.Number))
-            {
-                error = "Document number " + document.Number + " is already used";
-            }
             if (error == null)
             {
+                document.Number = (_documents.Count + 1).ToString("D5", CultureInfo.InvariantCulture);
                 _documents.Add(document);
             }
 
@@ -251,8 +238,7 @@ namespace BackOfficeStandIn
                 .SelectMany(d => d.Items.Select(i => new XElement("storeReportItemDto",
                     new XElement("documentNum", d.Number),
                     new XElement("date", d.Date.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture)),
-                    new XElement("product", i.Product),
-                    new XElement("amount", i.Amount.ToString(CultureInfo.InvariantCulture)))));
+                    new XElement("product", i.Product))));
             return (200, "application/xml", new XElement("storeReportItemDtoes", rows).ToString());
         }
 

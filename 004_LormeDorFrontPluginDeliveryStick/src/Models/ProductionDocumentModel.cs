@@ -11,12 +11,6 @@ namespace LormeDor.Front.Plugin.DeliveryStick.Models
     public class ProductionDocumentModel
     {
         /// <summary>
-        /// The document's number; left empty, the server gives one.
-        /// </summary>
-        [XmlElement("documentNumber")]
-        public string DocumentNumber { get; set; }
-
-        /// <summary>
         /// When the products were made.
         /// </summary>
         [XmlElement("dateIncoming")]
