@@ -235,6 +235,14 @@ namespace Zebra.Sdk.Comm
         }
 
         /// <summary>
+        /// Reads what is available: the local buffer that BytesAvailable fills, drained whole.
+        /// </summary>
+        public override byte[] Read()
+        {
+            return Read(-1) ?? new byte[0];
+        }
+
+        /// <summary>
         /// Reads of more than one byte go straight to the device and skip the local buffer. Bytes
         /// already buffered by BytesAvailable are only handed out by reads of one byte or fewer.
         /// </summary>

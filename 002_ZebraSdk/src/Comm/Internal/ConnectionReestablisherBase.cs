@@ -48,7 +48,7 @@ namespace Zebra.Sdk.Comm.Internal
         /// <exception cref="TimeoutException">If the threshold time has passed.</exception>
         protected void TimeoutCheck()
         {
-            if (Math.Abs(Environment.TickCount) - startTime > thresholdTime)
+            if (Math.Abs(Math.Abs(Environment.TickCount) - startTime) > thresholdTime)
             {
                 throw new TimeoutException("Timed out waiting for the printer to come back online");
             }
