@@ -104,6 +104,19 @@ namespace Zebra.Sdk.Tests
         }
 
         [Fact]
+        public void SendPassesAFilesBytesUnchanged()
+        {
+            using TempFolder folder = new TempFolder();
+            byte[] data = { (byte)'~', 0xFF, 0x00, 0xC3, 0x28 };
+            string file = folder.File("font.bin", data);
+
+            Assert.Equal(0, Cli.Run("send", printer.Address, file).Code);
+
+            printer.Eventually(() => printer.State.Received.Length >= data.Length);
+            Assert.Equal(data, printer.State.Received.ToArray());
+        }
+
+        [Fact]
         public void SendJsonSetsAndReadsSettings()
         {
             Cli.Run("sendJSON", printer.Address, "{}{\"device.friendly_name\":\"Front\"}");

@@ -33,17 +33,25 @@ namespace Zebra.Sdk.Printer
         }
 
         /// <summary>
-        /// Sends the text read from <paramref name="contents"/> (UTF-8 unless it starts with another
-        /// byte order mark) in the transfer <paramref name="encoding"/>; disposes the stream.
+        /// Sends the bytes of <paramref name="contents"/> as they are when the transfer
+        /// <paramref name="encoding"/> is UTF-8, else read as UTF-8 text and converted to it;
+        /// disposes the stream.
         /// </summary>
         public static void SendContents(string connectionString, Stream contents, string encoding)
         {
-            string text;
-            using (StreamReader reader = new StreamReader(contents))
+            byte[] data;
+            using (MemoryStream buffer = new MemoryStream())
             {
-                text = reader.ReadToEnd();
+                contents.CopyTo(buffer);
+                contents.Dispose();
+                data = buffer.ToArray();
             }
-            SendContents(connectionString, text, encoding);
+            Encoding target = Encoding.GetEncoding(encoding);
+            if (target.CodePage != Encoding.UTF8.CodePage)
+            {
+                data = Encoding.Convert(Encoding.UTF8, target, data);
+            }
+            Run(connectionString, connection => connection.Write(data));
         }
 
         /// <summary>

@@ -130,13 +130,15 @@ namespace Zebra.Sdk.Graphics.Internal
                 rgbArray = new int[offset + (height * scanSize)];
             }
 
-            int srcOffset = offset;
+            int srcOffset = 0;
             int destOffset = offset;
 
             for (int y = startY; y < startY + height; y++)
             {
                 for (int x = startX; x < startX + width; x++)
                 {
+                    // The first row is written from index 0, not from the offset. Only later rows
+                    // are shifted by the offset.
                     rgbArray[srcOffset++] = ((Bitmap)image).GetPixel(x, y).ToArgb();
                 }
 
@@ -234,8 +236,8 @@ namespace Zebra.Sdk.Graphics.Internal
                         int arrayIndex = (row * data.Stride) + (column / 8);
                         bits = new BitArray(new byte[] { imageBits[arrayIndex] });
 
-                        // As in GrfToPng, a set (black) bit becomes palette index 0, which is black.
-                        bits.Set(7 - (column % 8), !Convert.ToBoolean(srcBit));
+                        // Unlike GrfToPng, the bit is copied without inversion.
+                        bits.Set(7 - (column % 8), Convert.ToBoolean(srcBit));
                         bits.CopyTo(imageBits, arrayIndex);
                     }
                 }
