@@ -19,6 +19,7 @@ using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace BackOfficeStandIn
@@ -104,6 +105,11 @@ namespace BackOfficeStandIn
             _app.Run(Serve);
             _app.StartAsync().GetAwaiter().GetResult();
         }
+
+        /// <summary>
+        /// Waits until the host stops on Ctrl+C or SIGTERM.
+        /// </summary>
+        public void WaitForShutdown() => _app.WaitForShutdown();
 
         /// <summary>
         /// Stops listening.

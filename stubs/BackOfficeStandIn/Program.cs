@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
-using System.Threading;
 
 namespace BackOfficeStandIn
 {
@@ -51,7 +50,7 @@ namespace BackOfficeStandIn
             {
                 server.Start(port, X509Certificate2.CreateFromPemFile(cert, key));
                 Console.WriteLine($"Back-office stand-in on {server.BaseAddress} (login {login}); Ctrl+C stops it.");
-                Thread.Sleep(Timeout.Infinite);
+                server.WaitForShutdown();
             }
             return 0;
         }
