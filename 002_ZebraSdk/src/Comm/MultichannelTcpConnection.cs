@@ -9,8 +9,6 @@ namespace Zebra.Sdk.Comm
     /// </summary>
     public class MultichannelTcpConnection : MultichannelConnection
     {
-        private static readonly int DEFAULT_PRINTING_TCP_PORT = 9100;
-
         /// <summary>
         /// Creates the connection from a connection string
         /// <c>MULTICHANNEL_TCP:host[:printing port][:status port]</c>; a missing or empty port is
@@ -25,7 +23,7 @@ namespace Zebra.Sdk.Comm
             {
                 throw new NotMyConnectionDataException("MULTICHANNEL_TCP Connection doesn't understand " + myData);
             }
-            int printingPort = matches[4].Length > 0 ? int.Parse(matches[4]) : DEFAULT_PRINTING_TCP_PORT;
+            int printingPort = matches[4].Length > 0 ? int.Parse(matches[4]) : TcpConnection.DEFAULT_ZPL_TCP_PORT;
             int statusPort = matches[6].Length > 0 ? int.Parse(matches[6]) : TcpStatusConnection.DEFAULT_STATUS_TCP_PORT;
             raw = new TcpConnection(matches[2], printingPort);
             settings = new TcpStatusConnection(matches[2], statusPort);

@@ -12,7 +12,7 @@ namespace Zebra.Sdk.Comm
         /// <summary>
         /// The printing port a connection string without a port uses.
         /// </summary>
-        private static readonly int DEFAULT_ZPL_TCP_PORT = 9100;
+        internal static readonly int DEFAULT_ZPL_TCP_PORT = 9100;
 
         private readonly string address;
         private readonly int port;

@@ -20,8 +20,6 @@ namespace Zebra.Sdk.Printer.Discovery
         internal const byte REQUEST_TYPE = 1;
         internal const byte REPLY_TYPE = 2;
 
-        private static readonly int DEFAULT_PORT = 9100;
-
         /// <summary>
         /// Reads the discovery reply <paramref name="reply"/> that came from <paramref name="address"/>.
         /// </summary>
@@ -60,7 +58,7 @@ namespace Zebra.Sdk.Printer.Discovery
         /// </summary>
         public override Connection GetConnection()
         {
-            int port = discoSettings.TryGetValue("PORT_NUMBER", out String portNumber) ? int.Parse(portNumber) : DEFAULT_PORT;
+            int port = discoSettings.TryGetValue("PORT_NUMBER", out String portNumber) ? int.Parse(portNumber) : TcpConnection.DEFAULT_ZPL_TCP_PORT;
             return new TcpConnection(address, port);
         }
     }
