@@ -34,9 +34,9 @@ namespace Zebra.Sdk.Comm.Usb.Driver {
         private const string MAGIC_STRING_64 = "NICELbl64";
 
         /// <summary>
-        /// List of open printers.
+        /// List of the printers opened through this instance.
         /// </summary>
-        private static readonly OpenPrinters openPrinters = new OpenPrinters();
+        private readonly OpenPrinters openPrinters = new OpenPrinters();
 
         /// <summary>
         /// Support Function for GetZebraPrinters
@@ -60,8 +60,8 @@ namespace Zebra.Sdk.Comm.Usb.Driver {
         /// Opens the printer specified, or reuses it if it is already open.
         /// </summary>
         internal bool OpenPrinter(string printerName) {
-            // openPrinters is static, so every instance shares one map. A name already in it
-            // counts as open, and no second handle is opened.
+            // Each instance has its own map. A name already in it counts as open, and no second
+            // handle is opened.
             if (openPrinters.Get(printerName) != null) {
                 return true;
             }
@@ -340,8 +340,8 @@ namespace Zebra.Sdk.Comm.Usb.Driver {
         /// Called when process is disposed of.
         /// </summary>
         protected virtual void Dispose(bool disposing) {
-            // openPrinters is static, so this closes the printers opened through every instance.
-            // The shared map then stays null for the rest of the process.
+            // This closes only the printers opened through this instance; other instances keep
+            // theirs.
             if (!disposedValue) {
                 if (disposing) {
                     if (openPrinters != null) {
@@ -357,7 +357,7 @@ namespace Zebra.Sdk.Comm.Usb.Driver {
         /// Finalize the instance of the UsbDeviceDriver class
         /// </summary>
         ~UsbDeviceDriver() {
-            // The finalizer passes false, so it leaves the shared map untouched.
+            // The finalizer passes false, so it leaves the map untouched.
             Dispose(false);
         }
 

@@ -915,8 +915,8 @@ namespace Zebra.Sdk.Graphics.Internal
             if (width <= 0 || height <= 0)
                 return false;
 
-            // The old image is replaced without being disposed, and false is returned for any size
-            // that is not positive, leaving the image unchanged.
+            // The old image is disposed and replaced, and false is returned for any size that is
+            // not positive, leaving the image unchanged.
             Image imageFinal = new Bitmap(width, height);
 
             using (var g = System.Drawing.Graphics.FromImage(imageFinal))
@@ -926,6 +926,7 @@ namespace Zebra.Sdk.Graphics.Internal
                 Rectangle destinationRectangle = new Rectangle(0, 0, width, height);
                 g.DrawImage(image, destinationRectangle, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel);
 
+                image.Dispose();
                 image = imageFinal;
                 return true;
             }

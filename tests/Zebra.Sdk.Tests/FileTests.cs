@@ -1,5 +1,6 @@
 using System.Text;
 using Xunit;
+using Zebra.Sdk.Comm;
 using Zebra.Sdk.Printer;
 using Zebra.Sdk.Printer.Operations.Internal;
 
@@ -61,6 +62,28 @@ namespace Zebra.Sdk.Tests
         public void ListFilterMatchesDriveNameAndExtension(string filter, string expected)
         {
             Assert.Equal(expected, string.Join(",", PrinterUtil.ListFiles(printer.Address, filter)));
+        }
+
+        [Fact]
+        public void EachStoreFileUtilKeepsItsOwnPrinter()
+        {
+            using StandIn other = new StandIn();
+            Connection first = new TcpConnection("127.0.0.1", printer.RawPort);
+            Connection second = new TcpConnection("127.0.0.1", other.RawPort);
+            first.Open();
+            second.Open();
+            try
+            {
+                StoreFileUtil firstUtil = new StoreFileUtil(first);
+                new StoreFileUtil(second);
+
+                Assert.Equal(new[] { "R:LOGO.GRF" }, firstUtil.ListFiles("*.GRF"));
+            }
+            finally
+            {
+                first.Close();
+                second.Close();
+            }
         }
 
         [Fact]

@@ -133,11 +133,8 @@ namespace Zebra.Sdk.Comm.Usb.Driver.Internal {
 
         protected void Dispose(bool disposing) {
             if (!disposedValue) {
-                if (disposing) {
-                    // The finalizer passes false, so the context and library are released only
-                    // through Dispose.
-                    ReleasePatcherLibrary();
-                }
+                // The context and library are native, so the finalizer releases them too.
+                ReleasePatcherLibrary();
                 disposedValue = true;
             }
         }

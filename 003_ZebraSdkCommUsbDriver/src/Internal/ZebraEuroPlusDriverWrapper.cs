@@ -160,14 +160,18 @@ namespace Zebra.Sdk.Comm.Usb.Driver.Internal
                         byte[] errRetCode = new byte[RETURN_ERROR_CODE_MAX_SIZE];
 
                         uint type;
-                        // The caller's array is also the output buffer, so the driver's answer
-                        // overwrites its first bytes.
-                        uint result = NativeMethods.GetPrinterData(openPrinterHandle, Encoding.UTF8.GetString(mergedData), out type, data, bytesToWrite, out returnValue);
+                        // The driver's answer goes to errRetCode, so the caller's array is left
+                        // as it was; on success the count is the bytes written.
+                        uint result = NativeMethods.GetPrinterData(openPrinterHandle, Encoding.UTF8.GetString(mergedData), out type, errRetCode, errRetCode.Length, out returnValue);
                         
                         // if something wrong happened, return 0. It may be a EuroPlus error. We need to check the buffer.
-                        if (result != 0 || IsEpErrorCode(Encoding.UTF8.GetString(data, 0, (int)returnValue)))
+                        if (result != 0 || IsEpErrorCode(Encoding.UTF8.GetString(errRetCode, 0, (int)returnValue)))
                         {
                             returnValue = 0;
+                        }
+                        else
+                        {
+                            returnValue = (uint)bytesToWrite;
                         }
                     }
                 }
@@ -187,7 +191,7 @@ namespace Zebra.Sdk.Comm.Usb.Driver.Internal
 
                     // The value name is SEND_FILE_CHANNEL_CMD followed by the file name.
                     byte[] command = MergeCallerDataWithNlmCommand(Encoding.UTF8.GetBytes(fileName),
-                                                                   fileName.Length, 
+                                                                   Encoding.UTF8.GetByteCount(fileName), 
                                                                    SEND_FILE_CHANNEL_CMD);
                     if (command != null) {
                         lock (nlmLock) {
@@ -196,7 +200,7 @@ namespace Zebra.Sdk.Comm.Usb.Driver.Internal
                                 uint type;
                                 uint stringSize;
                                 uint result = NativeMethods.GetPrinterData(openPrinterHandle, Encoding.UTF8.GetString(command), out type, errRetCode, errRetCode.Length, out stringSize);
-                                if (result == 0 || !IsEpErrorCode(Encoding.UTF8.GetString(errRetCode, 0, (int)stringSize))) {
+                                if (result == 0 && !IsEpErrorCode(Encoding.UTF8.GetString(errRetCode, 0, (int)stringSize))) {
                                     returnValue = true;
                                 }
                         }

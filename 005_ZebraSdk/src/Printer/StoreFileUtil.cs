@@ -16,16 +16,15 @@ namespace Zebra.Sdk.Printer
 		private const string EPOCH_FILE_DIR_KEYWORD = "DIR";
 
 		/// <summary>
-		/// Static, so every instance and the static helpers use the connection from the most recent
-		/// constructor call.
+		/// The connection given to this instance's constructor; each instance keeps its own.
 		/// </summary>
-		private static Connection connection;
+		private Connection connection;
 		private List<PrinterFileDescriptor> fileDescriptors;
 		private FileStorer storer;
 
 		public StoreFileUtil(Connection connection)
 		{
-			StoreFileUtil.connection = connection;
+			this.connection = connection;
 			this.fileDescriptors = new List<PrinterFileDescriptor>();
 			this.storer = new FileStorer(fileDescriptors, connection);
 		}
@@ -97,7 +96,7 @@ namespace Zebra.Sdk.Printer
 			return fileNames;
 		}
 
-		private static String[] RetrieveFileNames()
+		private String[] RetrieveFileNames()
 		{
 			PrinterFilePropertiesList printerFiles = RetrieveFilePropertiesFromPrinter();
 			return printerFiles.GetFileNamesFromProperties();
@@ -106,7 +105,7 @@ namespace Zebra.Sdk.Printer
 		/// <summary>
 		/// Return the properties of all the files on the current printer.
 		/// </summary>
-		private static PrinterFilePropertiesList RetrieveFilePropertiesFromPrinter()
+		private PrinterFilePropertiesList RetrieveFilePropertiesFromPrinter()
 		{
 			return ExtractFilePropertiesFromDirResult(SGD.DO("file.dir", "", connection));
 		}
