@@ -258,5 +258,30 @@ namespace DeliveryStick.Tests
             Assert.Equal(copies, labels.Count);
             Assert.All(labels, label => Assert.Contains(layout, label));
         }
+
+        /// <summary>
+        /// Each modifier layout prints the production date between its caption and the shelf
+        /// life, and calories per 100 g as its caption says.
+        /// </summary>
+        [Theory]
+        [InlineData(null)]
+        [InlineData("Сonfigpring300dpiModifire")]
+        [InlineData("SmokeСonfigpring300dpiModifire")]
+        [InlineData("NoqrModifireprint300dpi")]
+        public void ModifierStickerDateUnderItsCaptionAndCaloriesPer100g(string switchOn)
+        {
+            using var run = switchOn == null ? new PluginRun("ModifiersPrinterId") : new PluginRun("ModifiersPrinterId", (switchOn, true));
+            var modifier = new KitchenModifier(Guid.NewGuid(), Data.Products.Single(p => p.Name == "Garlic sauce"), 1,
+                KitchenOrderItemProcessingStatus.Ready, new DateTime(2025, 5, 3, 12, 30, 0));
+            run.Host.Publish(new KitchenOrder(Guid.NewGuid(), DeliveryOrderId, new List<IKitchenOrderItem> { modifier }));
+
+            var fields = Assert.Single(run.Labels(1)).Split("^FS").Where(f => f.Contains("^FD")).Select(f => (
+                Y: int.Parse(Regex.Matches(f, @"\^FT\d+,(\d+)").Last().Groups[1].Value),
+                Text: Regex.Replace(f.Substring(f.IndexOf("^FD") + 3), "(_[0-9a-f]{2})+", m => System.Text.Encoding.UTF8.GetString(
+                    m.Value.Split('_', StringSplitOptions.RemoveEmptyEntries).Select(h => Convert.ToByte(h, 16)).ToArray())))).ToList();
+            int Y(string text) => fields.Single(f => f.Text.StartsWith(text)).Y;
+            Assert.InRange(Y("03-05-25 12:30"), Y("Дата и время производства:") + 1, Y("Срок хранения:") - 1);
+            Assert.DoesNotContain(fields, f => f.Text.Contains("/1г"));
+        }
     }
 }

@@ -326,7 +326,7 @@ namespace LormeDor.Front.Plugin.DeliveryStick.Labels
            
             // Math.Round(x, 2) keeps at most two decimals, e.g. 12.3456 becomes 12.35. The value
             // is formatted with the current culture, so the decimal separator can be a comma.
-            zpl += string.Format("^FT115,260^A@N,21,21,^FB160,1,6,C^FH^FDКкал: {0}/1г^FS", Math.Round(modifier.FoodValueCaloricity, 2));
+            zpl += string.Format("^FT115,260^A@N,21,21,^FB160,1,6,C^FH^FDКкал: {0}/100г^FS", Math.Round(modifier.FoodValueCaloricity, 2));
             zpl += "^FT1,278^A@N,21,22,^FB400,1,10,C^FH^FDЭнегретическая ценность на 100г.^FS";
             //fat
             zpl += string.Format("^FT{0},305^A@N,21,21,^FB{1},1,6,C^FH^FD{2}^FS", isVaried ? 70 : 85, isVaried ? 93 : 33, Math.Round(modifier.FoodValueFat, 2));
@@ -340,7 +340,7 @@ namespace LormeDor.Front.Plugin.DeliveryStick.Labels
             zpl += "^FT30,344^A@N,21,21,^FB375,1,10,C^FH^FDДата и время производства:^FS";
             // When no production time is given, the label shows the time it was built, formatted
             // as e.g. "05-03-24 14:07".
-            zpl += "^FT198,509^A@N,18,18,^FB264,1,10,C^FH^FD" + (processingCompleteTime.HasValue ? processingCompleteTime.Value.ToString("dd-MM-yy HH:mm") : $"{DateTime.Now:dd-MM-yy HH:mm}") + "^FS";
+            zpl += "^FT30,367^A@N,21,21,^FB375,1,10,C^FH^FD" + (processingCompleteTime.HasValue ? processingCompleteTime.Value.ToString("dd-MM-yy HH:mm") : $"{DateTime.Now:dd-MM-yy HH:mm}") + "^FS";
             // The shelf life is printed as days.hours:minutes, with days padded to two digits: 1
             // day 6 hours gives "01.06:00". With no value, only the caption is printed.
             zpl += "^FT90,390^A@N,21,21,^FH^FDСрок хранения: " + (expirationTime.HasValue ? expirationTime.Value.ToString(@"dd\.hh\:mm") : "") + "^FS";
@@ -490,7 +490,7 @@ namespace LormeDor.Front.Plugin.DeliveryStick.Labels
             zpl += "^FT269,253^A@N,21,21,^FB75,1,10,C^FH^FDбелки^FS";
 
             zpl += "^FT30,284^A@N,21,21,^FB375,1,10,C^FH^FDДата и время производства:^FS";
-            zpl += "^FT198,509^A@N,18,18,^FB264,1,10,C^FH^FD" + (cookingFinishTime.HasValue ? cookingFinishTime.Value.ToString("dd-MM-yy HH:mm") : $"{DateTime.Now:dd-MM-yy HH:mm}") + "^FS";
+            zpl += "^FT30,307^A@N,21,21,^FB375,1,10,C^FH^FD" + (cookingFinishTime.HasValue ? cookingFinishTime.Value.ToString("dd-MM-yy HH:mm") : $"{DateTime.Now:dd-MM-yy HH:mm}") + "^FS";
             // The shelf-life caption and its value are separate fields on two lines. A null value
             // leaves the second line empty.
             zpl += "^FT140,330^A@N,21,21,^FH^FDСрок хранения: ^FS";
@@ -512,8 +512,7 @@ namespace LormeDor.Front.Plugin.DeliveryStick.Labels
         }
 
         /// <summary>
-        /// Same geometry as the smoke layout with isVaried set, but the calorie line reads per 100
-        /// g.
+        /// Same geometry as the smoke layout with isVaried set.
         /// </summary>
         private static string GenerateZplFor300dpiModifierCustom( IProduct modifier, DateTime? processingCompleteTime, TimeSpan? expirationTime)
         {
@@ -542,7 +541,7 @@ namespace LormeDor.Front.Plugin.DeliveryStick.Labels
 
             zpl += "^FT30,344^A@N,21,21,^FB375,1,10,C^FH^FDДата и время производства:^FS";
             // A null production time falls back to the time the label is built.
-            zpl += "^FT198,509^A@N,18,18,^FB264,1,10,C^FH^FD" + (processingCompleteTime.HasValue ? processingCompleteTime.Value.ToString("dd-MM-yy HH:mm") : $"{DateTime.Now:dd-MM-yy HH:mm}") + "^FS";
+            zpl += "^FT30,367^A@N,21,21,^FB375,1,10,C^FH^FD" + (processingCompleteTime.HasValue ? processingCompleteTime.Value.ToString("dd-MM-yy HH:mm") : $"{DateTime.Now:dd-MM-yy HH:mm}") + "^FS";
             zpl += "^FT90,390^A@N,21,21,^FH^FDСрок хранения: " + (expirationTime.HasValue ? expirationTime.Value.ToString(@"dd\.hh\:mm") : "") + "^FS";
 
             zpl += "^XZ";
@@ -592,7 +591,7 @@ namespace LormeDor.Front.Plugin.DeliveryStick.Labels
 
             zpl += "^FT110,259^A@N,13,13,^FB175,1,6,C^FH^FDДата и время производства:^FS";
             // A null cooking finish time falls back to the build time.
-            zpl += "^FT198,509^A@N,18,18,^FB264,1,10,C^FH^FD" + (cookingFinishTime.HasValue ? cookingFinishTime.Value.ToString("dd-MM-yy HH:mm") : $"{DateTime.Now:dd-MM-yy HH:mm}") + "^FS";
+            zpl += "^FT110,277^A@N,13,13,^FB175,1,6,C^FH^FD" + (cookingFinishTime.HasValue ? cookingFinishTime.Value.ToString("dd-MM-yy HH:mm") : $"{DateTime.Now:dd-MM-yy HH:mm}") + "^FS";
             // The shelf life uses the same dd.hh:mm format as the other layouts. A null value
             // prints only the caption.
             zpl += "^FT138,295^A@N,11,11,^FH^FDСрок хранения: " + (expirationTime.HasValue ? expirationTime.Value.ToString(@"dd\.hh\:mm") : "") + "^FS";
