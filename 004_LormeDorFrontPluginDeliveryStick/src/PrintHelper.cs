@@ -85,6 +85,7 @@ namespace LormeDor.Front.Plugin.DeliveryStick
                 // Общие модификаторы
                 foreach (var modifier in item.CommonModifiers)
                 {
+                    if (modifier.Product.Id == _takeAwayGuid) continue;
                     var modifierLabel = ProductLabel.GetModifiersLabel(modifier, modifier.Product);
                     PluginContext.Log.Info("Modifier name: " + modifier.Product.Name);
                     PluginContext.Log.Info("Printed modifier zpl: " + modifierLabel);
@@ -156,7 +157,7 @@ namespace LormeDor.Front.Plugin.DeliveryStick
             try
             {
                 var modifier = item.Product;
-                if (modifier.Type == ProductType.Modifier)
+                if (modifier.Type == ProductType.Modifier && modifier.Id != _takeAwayGuid)
                 {
                     var modifierLabel = ProductLabel.GetModifiersLabel(item, modifier);
                     PluginContext.Log.Info("Modifier name: " + modifier.Name);
