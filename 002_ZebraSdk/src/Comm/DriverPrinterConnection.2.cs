@@ -43,14 +43,14 @@ namespace Zebra.Sdk.Comm
             string myData = connectionInfo.GetMyData();
             // USB addresses at this time are simply their printer name.
             // Optionally prefixed by USB or USB:
-            String regexGeneric = @"^\s*((?i)USB:)?([^:]+)\s*$";
+            String regexGeneric = @"^\s*((?i)USB:)?([^:]+?)\s*$";
             var matches = RegexUtil.GetMatches(regexGeneric, myData);
             if (matches.Count == 0)
             {
                 throw new NotMyConnectionDataException("USB Connection doesn't understand " + myData);
             }
-            // Index 2 is the printer name and can include surrounding whitespace trimmed by the
-            // \s* anchors.
+            // Index 2 is the printer name; the lazy group leaves trailing whitespace to the
+            // closing \s*.
             this.PrinterName = matches[2];
             this.maxTimeoutForRead = ConnectionA.DEFAULT_MAX_TIMEOUT_FOR_READ;
             this.timeToWaitForMoreData = ConnectionA.DEFAULT_TIME_TO_WAIT_FOR_MORE_DATA;
@@ -215,13 +215,12 @@ namespace Zebra.Sdk.Comm
                 throw new ConnectionException("The connection is not open");
             }
 
-            // Every write reuses one fixed temp file name, so concurrent writes from this process
-            // would collide on it.
+            // Every write gets its own temp file, so concurrent writes cannot collide on it.
             string tempFilePath = "";
             try
             {
                 // Microsoft driver interface can only handle strings, or file input, so write it to a file. Go ahead and write it as a binary file anyway.
-                tempFilePath = System.IO.Path.GetTempPath() + "_zsdk_._zsdk_";
+                tempFilePath = System.IO.Path.GetTempFileName();
 
                 using (System.IO.FileStream fileStream = new System.IO.FileStream(tempFilePath, System.IO.FileMode.Create))
                 {

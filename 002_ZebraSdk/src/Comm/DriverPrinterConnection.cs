@@ -27,7 +27,7 @@ public class DriverPrinterConnection : ConnectionA, IDisposable
     // Accepts either "USB:name" (the prefix is case-insensitive) or a bare name. The name cannot
     // contain a colon, and surrounding whitespace is trimmed.
     String data = connectionInfo.GetMyData();
-    String pattern = @"^\s*((?i)USB:)?([^:]+)\s*$";
+    String pattern = @"^\s*((?i)USB:)?([^:]+?)\s*$";
     var matches = RegexUtil.GetMatches(pattern: pattern, text: data);
     if (matches.Count == 0)
     {
@@ -192,9 +192,9 @@ public class DriverPrinterConnection : ConnectionA, IDisposable
     var filepath = "";
     try
     {
-      // The driver only accepts a file, so the data is staged in a fixed temp file name. Each
-      // write overwrites that file.
-      filepath = Path.GetTempPath() + "_zsdk_._zsdk_";
+      // The driver only accepts a file, so the data is staged in a temp file of its own for
+      // each write.
+      filepath = Path.GetTempFileName();
 
       using (var fout = new FileStream(filepath, FileMode.Create))
       {

@@ -243,13 +243,13 @@ namespace Zebra.Sdk.Comm
         }
 
         /// <summary>
-        /// Reads of more than one byte go straight to the device and skip the local buffer. Bytes
-        /// already buffered by BytesAvailable are only handed out by reads of one byte or fewer.
+        /// Reads of more than one byte go straight to the device only while the local buffer is
+        /// empty. Bytes already buffered by BytesAvailable are handed out first.
         /// </summary>
         public override Byte[] Read(Int32 maxBytesToRead)
         {
             byte[] retval = null;
-            if (maxBytesToRead > 1)
+            if (maxBytesToRead > 1 && (temporaryReadBuffer == null || temporaryReadBuffer.Length == 0))
             {
                 retval = usbDevice.Read(maxBytesToRead);
             }
@@ -407,6 +407,10 @@ namespace Zebra.Sdk.Comm
             set
             {
                 maxTimeoutForRead = value;
+                if (usbDevice != null)
+                {
+                    usbDevice.MaxReadTimeout = value;
+                }
             }
         }
 

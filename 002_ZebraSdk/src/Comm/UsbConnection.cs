@@ -192,16 +192,16 @@ public class UsbConnection : ConnectionA, ConnectionI
   {
     byte[] buffer = null;
 
-    // Requests for more than one byte go straight to the device and skip temporaryReadBuffer, so
-    // any bytes already buffered there stay unread.
-    if (maxBytesToRead > 1)
+    // Requests for more than one byte go straight to the device only while temporaryReadBuffer is
+    // empty, so bytes already buffered there are returned first.
+    if (maxBytesToRead > 1 && (temporaryReadBuffer == null || temporaryReadBuffer.Length == 0))
     {
       buffer = usbDevice.Read(maxBytesToRead);
     }
     else
     {
-      // This fills temporaryReadBuffer from the device when it is empty. Zero or negative counts
-      // return everything buffered.
+      // This fills temporaryReadBuffer from the device when it is empty. Negative counts return
+      // everything buffered.
       BytesAvailable();
       if (temporaryReadBuffer != null)
       {
@@ -334,6 +334,8 @@ public class UsbConnection : ConnectionA, ConnectionI
     set
     {
       maxTimeoutForRead = value;
+      if (usbDevice != null)
+        usbDevice.MaxReadTimeout = value;
     }
   }
 

@@ -156,14 +156,17 @@ namespace Zebra.Sdk.Comm.Internal
                 // Partial lets LoadAsync finish with fewer than STREAM_BUFFER_SIZE bytes instead
                 // of waiting for a full buffer.
                 reader.InputStreamOptions = InputStreamOptions.Partial;
-                // Runs until an exception other than ArgumentException leaves the loop; the token
-                // given to Task.Run is never checked here.
+                // Runs until the remote side closes the stream, Close cancels the token, or an
+                // exception other than ArgumentException leaves the loop.
                 while (true)
                 {
                     try
                     {
-                        // read data from the socket
-                        await reader.LoadAsync(STREAM_BUFFER_SIZE);
+                        // read data from the socket; zero bytes means the stream has ended
+                        if (await reader.LoadAsync(STREAM_BUFFER_SIZE).AsTask(cts.Token) == 0)
+                        {
+                            break;
+                        }
                         if (reader.UnconsumedBufferLength > 0)
                         {
                             byte[] tempBuff = new byte[reader.UnconsumedBufferLength];

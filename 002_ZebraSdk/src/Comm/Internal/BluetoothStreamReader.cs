@@ -119,8 +119,8 @@ namespace Zebra.Sdk.Comm.Internal
         }
 
         /// <summary>
-        /// Loops until the stream throws, for example at end of stream or on disposal. Each read
-        /// takes up to STREAM_BUFFER_SIZE bytes.
+        /// Loops until the stream ends or throws, for example on disposal, or Close cancels the
+        /// token. Each read takes up to STREAM_BUFFER_SIZE bytes.
         /// </summary>
         internal async Task ReadDataTask()
         {
@@ -137,7 +137,10 @@ namespace Zebra.Sdk.Comm.Internal
                 {
                     try
                     {
-                        await dataReader.LoadAsync(STREAM_BUFFER_SIZE);
+                        if (await dataReader.LoadAsync(STREAM_BUFFER_SIZE).AsTask(cts.Token) == 0)
+                        {
+                            break; // end of stream
+                        }
                         if (dataReader.UnconsumedBufferLength > 0)
                         {
                             var data = new Byte[dataReader.UnconsumedBufferLength];
@@ -190,15 +193,15 @@ namespace Zebra.Sdk.Comm.Internal
         {
             if (readTask != null)
             {
-                // Waits 100 ms first. After that the task is cancelled and polled until it is
-                // Faulted or Canceled.
+                // Waits 100 ms first. After that the task is cancelled and polled until it has
+                // completed.
                 if (!readTask.Wait(100))
                 {
                     try
                     {
 						// Cancel and wait for task to handle cancellation
                         cts.Cancel();
-                        while ((readTask.Status != TaskStatus.Faulted) && (readTask.Status != TaskStatus.Canceled))
+                        while (!readTask.IsCompleted)
                         {
                             Sleeper.Sleep(10);
                         }

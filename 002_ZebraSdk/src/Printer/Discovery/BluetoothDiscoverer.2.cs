@@ -159,14 +159,15 @@ namespace Zebra.Sdk.Printer.Discovery {
 
             btDevWatcher.EnumerationCompleted += (devWatcher, objArgs) => {
                 discoveryHandler.DiscoveryFinished();
-                // Enumeration completing cancels the timeout continuation, but the watcher itself
-                // is left running.
+                // Enumeration completing cancels the timeout continuation and stops the watcher.
                 cancellationToken.Cancel();
+                btDevWatcher.Stop();
             };
 
             // Set up before Start so the timeout is armed even if enumeration ends at once; the
-            // continuation runs only if the token has not been cancelled.
-            Task.Delay(waitForResponsesTimeout).ContinueWith((_task) => btDevWatcher.Stop(), cancellationToken.Token);
+            // continuation runs only if the token has not been cancelled, and then finishes the
+            // discovery, since a stopped watcher raises no EnumerationCompleted.
+            Task.Delay(waitForResponsesTimeout).ContinueWith((_task) => { btDevWatcher.Stop(); discoveryHandler.DiscoveryFinished(); }, cancellationToken.Token);
             btDevWatcher.Start();
             Debug.WriteLine("BluetoothDiscoverer - StartDiscovery");
         }

@@ -147,10 +147,12 @@ namespace Zebra.Sdk.Printer.Discovery
             {
                 discoveryHandler.DiscoveryFinished();
                 cancellationToken.Cancel();
+                btDevWatcher.Stop();
             };
 
             Task.Delay(waitForResponsesTimeout).ContinueWith((t) => {
                 btDevWatcher.Stop();
+                discoveryHandler.DiscoveryFinished();
             }, cancellationToken.Token);
 
             btDevWatcher.Start();
