@@ -55,7 +55,7 @@ namespace LormeDor.Front.Plugin.DeliveryStick
             {
                 // Blocking on .Result; calling this from the UI thread freezes it until the server
                 // answers.
-                var response = _client.GetAsync($"resto/api/auth?login={Uri.EscapeDataString(Properties.Configuration.Default.IikoLogin)}&pass={Uri.EscapeDataString(Properties.Configuration.Default.IikoPassword)}")
+                var response = _client.GetAsync($"resto/api/auth?login={Properties.Configuration.Default.IikoLogin}&pass={Properties.Configuration.Default.IikoPassword}")
                     .Result;
                 RestoPluginContext.Log.Info($"Authorize {_client.BaseAddress}resto/api/auth?login={Properties.Configuration.Default.IikoLogin}&pass=***");
                 // The response body is taken as the key without checking the status code, so a

@@ -43,14 +43,14 @@ namespace Zebra.Sdk.Comm
             string myData = connectionInfo.GetMyData();
             // USB addresses at this time are simply their printer name.
             // Optionally prefixed by USB or USB:
-            String regexGeneric = @"^\s*((?i)USB:)?([^:]+?)\s*$";
+            String regexGeneric = @"^\s*((?i)USB:)?([^:]+)\s*$";
             var matches = RegexUtil.GetMatches(regexGeneric, myData);
             if (matches.Count == 0)
             {
                 throw new NotMyConnectionDataException("USB Connection doesn't understand " + myData);
             }
-            // Index 2 is the printer name; the lazy group leaves trailing whitespace to the
-            // closing \s*.
+            // Index 2 is the printer name and can include surrounding whitespace trimmed by the
+            // \s* anchors.
             this.PrinterName = matches[2];
             this.maxTimeoutForRead = ConnectionA.DEFAULT_MAX_TIMEOUT_FOR_READ;
             this.timeToWaitForMoreData = ConnectionA.DEFAULT_TIME_TO_WAIT_FOR_MORE_DATA;

@@ -27,7 +27,7 @@ public class DriverPrinterConnection : ConnectionA, IDisposable
     // Accepts either "USB:name" (the prefix is case-insensitive) or a bare name. The name cannot
     // contain a colon, and surrounding whitespace is trimmed.
     String data = connectionInfo.GetMyData();
-    String pattern = @"^\s*((?i)USB:)?([^:]+?)\s*$";
+    String pattern = @"^\s*((?i)USB:)?([^:]+)\s*$";
     var matches = RegexUtil.GetMatches(pattern: pattern, text: data);
     if (matches.Count == 0)
     {

@@ -407,10 +407,6 @@ namespace Zebra.Sdk.Comm
             set
             {
                 maxTimeoutForRead = value;
-                if (usbDevice != null)
-                {
-                    usbDevice.MaxReadTimeout = value;
-                }
             }
         }
 

@@ -334,8 +334,6 @@ public class UsbConnection : ConnectionA, ConnectionI
     set
     {
       maxTimeoutForRead = value;
-      if (usbDevice != null)
-        usbDevice.MaxReadTimeout = value;
     }
   }
 

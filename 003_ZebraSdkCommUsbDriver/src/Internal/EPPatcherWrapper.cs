@@ -133,8 +133,11 @@ namespace Zebra.Sdk.Comm.Usb.Driver.Internal {
 
         protected void Dispose(bool disposing) {
             if (!disposedValue) {
-                // The context and library are native, so the finalizer releases them too.
-                ReleasePatcherLibrary();
+                if (disposing) {
+                    // The finalizer passes false, so the context and library are released only
+                    // through Dispose.
+                    ReleasePatcherLibrary();
+                }
                 disposedValue = true;
             }
         }
