@@ -111,13 +111,26 @@ namespace Zebra.Sdk.Tests
         }
 
         [Fact]
+        public void GraphicCommandSavesTheGraphicAndClosesTheFile()
+        {
+            using TempFolder folder = new TempFolder();
+            string path = folder.File("logo.png", Png(10, 3, (x, y) => Color.Black).ToArray());
+            string saved = Path.Combine(folder.Path, "logo.grf");
+
+            Assert.Equal(0, Cli.Run("graphic", path, "-s", saved).Code);
+
+            using FileStream file = new FileStream(saved, FileMode.Open, FileAccess.Read, FileShare.None);
+            Assert.Equal("~DGE:IMG.GRF,6,2,FFC0FFC0FFC0", new StreamReader(file).ReadToEnd());
+        }
+
+        [Fact]
         public void ConvertFontCommandStoresTheFontOnThePrinterAsTteByItsExtension()
         {
             using TempFolder folder = new TempFolder();
             byte[] font = Encoding.Latin1.GetBytes("\0\u0001~DG^XA! U1 \r\n\u00ff");
             string path = folder.File("arial.tte", font);
 
-            PrinterState state = RunAgainstPrinter("convertfont " + path + " -p ADDRESS", s => s.Files.ContainsKey("E:FONT.TTE"));
+            PrinterState state = ReadOnlyFile.While(path, () => RunAgainstPrinter("convertfont " + path + " -p ADDRESS", s => s.Files.ContainsKey("E:FONT.TTE")));
 
             Assert.Equal(font, state.Files["E:FONT.TTE"]);
         }
@@ -207,8 +220,8 @@ namespace Zebra.Sdk.Tests
             using TempFolder folder = new TempFolder();
             string path = folder.File("client.p12", Pkcs12("secret", out X509Certificate2 clientB));
 
-            PrinterState state = RunAgainstPrinter("certificate -c " + path + " -p ADDRESS -k secret -a b",
-                s => s.Settings.GetValueOrDefault("wlan.private_key_password") == "secret");
+            PrinterState state = ReadOnlyFile.While(path, () => RunAgainstPrinter("certificate -c " + path + " -p ADDRESS -k secret -a b",
+                s => s.Settings.GetValueOrDefault("wlan.private_key_password") == "secret"));
 
             Assert.Equal(clientB.ExportCertificatePem(), Encoding.UTF8.GetString(state.Files["E:CLIENTCERT.NRD"]));
             Assert.NotNull(X509Certificate2.CreateFromEncryptedPem(clientB.ExportCertificatePem(), Encoding.UTF8.GetString(state.Files["E:CLIENTKEY.NRD"]), "secret"));

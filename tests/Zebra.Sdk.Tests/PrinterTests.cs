@@ -110,7 +110,7 @@ namespace Zebra.Sdk.Tests
             byte[] data = { (byte)'~', 0xFF, 0x00, 0xC3, 0x28 };
             string file = folder.File("font.bin", data);
 
-            Assert.Equal(0, Cli.Run("send", printer.Address, file).Code);
+            Assert.Equal(0, ReadOnlyFile.While(file, () => Cli.Run("send", printer.Address, file)).Code);
 
             printer.Eventually(() => printer.State.Received.Length >= data.Length);
             Assert.Equal(data, printer.State.Received.ToArray());

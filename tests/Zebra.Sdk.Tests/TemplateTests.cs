@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Text;
 using System.Xml;
 using Xunit;
@@ -57,7 +58,7 @@ namespace Zebra.Sdk.Tests
             string data = folder.File("data.xml", "<l><a><name>Ann</name><FN2>Oslo</FN2></a></l>");
             string saved = folder.File("out.zpl", "");
 
-            (_, int code) = Cli.Run("template", data, templateFile, "--xml", "--save", saved);
+            (_, int code) = ReadOnlyFile.While(data, () => Cli.Run("template", data, templateFile, "--xml", "--save", saved));
 
             Assert.Equal(0, code);
             Assert.Equal("^XA^FO9,9^FDAnn^FS^FO9,50^FDOslo^FS^PQ1^XZ\n", File.ReadAllText(saved));
@@ -76,6 +77,19 @@ namespace Zebra.Sdk.Tests
             Assert.Equal(new[] { "^XA^FO9,9^FDAnn^FS^FO9,50^FDOslo^FS^PQ2^XZ", "^XA^FO9,9^FDBob^FS^FO9,50^FS^PQ2^XZ" }, printer.State.Formats);
         }
 
+        [Fact]
+        public void PrintSendsTheRowsOfADataFileItMayNotWrite()
+        {
+            using StandIn printer = new StandIn();
+            string data = folder.File("data.csv", "Ann,Oslo");
+
+            (string output, int code) = ReadOnlyFile.While(data, () => Cli.Run("print", printer.Address, data, "-t", templateFile, "--csv"));
+
+            Assert.True(code == 0, output);
+            printer.Eventually(() => printer.State.Formats.Count >= 1);
+            Assert.Equal(new[] { "^XA^FO9,9^FDAnn^FS^FO9,50^FDOslo^FS^PQ1^XZ" }, printer.State.Formats);
+        }
+
         private static Stream Data(string text)
         {
             return new MemoryStream(Encoding.UTF8.GetBytes(text));
@@ -86,6 +100,30 @@ namespace Zebra.Sdk.Tests
             MemoryStream output = new MemoryStream();
             print(output);
             return Encoding.UTF8.GetString(output.ToArray());
+        }
+    }
+
+    /// <summary>
+    /// A file no one may write to, not even root: read-only and, where the file system has it, the
+    /// immutable attribute.
+    /// </summary>
+    internal static class ReadOnlyFile
+    {
+        /// <summary>
+        /// Returns what <paramref name="action"/> returns, run while <paramref name="path"/> is read-only.
+        /// </summary>
+        public static T While<T>(string path, Func<T> action)
+        {
+            File.SetAttributes(path, FileAttributes.ReadOnly);
+            Process.Start("chattr", new[] { "+i", path }).WaitForExit();
+            try
+            {
+                return action();
+            }
+            finally
+            {
+                Process.Start("chattr", new[] { "-i", path }).WaitForExit();
+            }
         }
     }
 }

@@ -29,8 +29,8 @@ namespace Zebra.Sdk.Graphics.Internal
                         using (NaughtyBitOutputStream grfStream = new NaughtyBitOutputStream(grfData)) {
                             // using "using" to make sure we flush out any rogue bits.
                             DitheredImageProvider.GetDitheredImage((ZebraImageInternal)ZebraImageFactory.GetImage(image), grfStream);
-                            // Read while the bit stream is still open, so bits still buffered in
-                            // it may not be in the array yet; closing it first would put them in.
+                            // GetDitheredImage flushes the bit stream before it returns, so the
+                            // array already holds the last, partly filled byte.
                             return grfData.ToArray();
                         }
                     }

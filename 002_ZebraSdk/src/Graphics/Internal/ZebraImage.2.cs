@@ -53,11 +53,14 @@ namespace Zebra.Sdk.Graphics.Internal
 
             try
             {
-                // The stream is disposed as soon as the Bitmap is built, so the file handle is not
-                // held for the life of this object.
+                // The file stream is disposed as soon as the Bitmap is built, so the file handle is
+                // not held for the life of this object; the Bitmap reads its stream for its whole
+                // life, so it gets a copy in memory.
                 using (var fs = new FileStream(imageFilePath, FileMode.Open, FileAccess.Read))
                 {
-                    this.image = new Bitmap(fs);
+                    MemoryStream imageData = new MemoryStream();
+                    fs.CopyTo(imageData);
+                    this.image = new Bitmap(imageData);
                 }
             }
             catch (Exception ex)
@@ -202,7 +205,7 @@ namespace Zebra.Sdk.Graphics.Internal
                 return false;
             }
 
-            // The new bitmap replaces the field, and the old image is not disposed here.
+            // The new bitmap replaces the field, and the old image is disposed here.
             Bitmap bitmapRet = new Bitmap(width, height);
             using (Graphics graphics = Graphics.FromImage(bitmapRet))
             {
@@ -211,6 +214,7 @@ namespace Zebra.Sdk.Graphics.Internal
                 // The whole source image is stretched into the target rectangle, so the aspect
                 // ratio can change.
                 graphics.DrawImage(this.image, rectangle, 0, 0, this.image.Width, this.image.Height, GraphicsUnit.Pixel);
+                this.image.Dispose();
                 this.image = bitmapRet;
                 return true;
             }

@@ -33,8 +33,12 @@ namespace Zebra.Sdk.Graphics.Internal
 
             try
             {
+                // A Bitmap reads its stream for its whole life, so it gets a copy in memory and
+                // the file is closed here.
                 using FileStream imageFile = new(imageFilePath, FileMode.Open, FileAccess.Read);
-                image = new Bitmap(imageFile);
+                MemoryStream imageData = new();
+                imageFile.CopyTo(imageData);
+                image = new Bitmap(imageData);
             }
             catch (Exception e)
             {
@@ -130,15 +134,13 @@ namespace Zebra.Sdk.Graphics.Internal
                 rgbArray = new int[offset + (height * scanSize)];
             }
 
-            int srcOffset = 0;
+            int srcOffset = offset;
             int destOffset = offset;
 
             for (int y = startY; y < startY + height; y++)
             {
                 for (int x = startX; x < startX + width; x++)
                 {
-                    // The first row is written from index 0, not from the offset. Only later rows
-                    // are shifted by the offset.
                     rgbArray[srcOffset++] = ((Bitmap)image).GetPixel(x, y).ToArgb();
                 }
 
@@ -163,7 +165,8 @@ namespace Zebra.Sdk.Graphics.Internal
 
             graphicsObject.DrawImage(image, dimensions, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel);
 
-            // The previous image is replaced without being disposed here.
+            // The previous image is released here and replaced.
+            image.Dispose();
             this.image = scaledImage;
 
             return true;

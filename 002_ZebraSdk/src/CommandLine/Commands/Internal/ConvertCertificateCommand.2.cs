@@ -66,8 +66,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
         }
 
         /// <summary>
-        /// Any failure while resolving the printer argument is swallowed and yields null, so the
-        /// error surfaces later when ConnectionBuilder.Build receives null rather than here.
+        /// Any failure while resolving the printer argument is passed on, so the error surfaces
+        /// here rather than later when ConnectionBuilder.Build receives null.
         /// </summary>
         private string GetConnectionString(ParsedArguments opts)
         {
@@ -78,8 +78,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             }
             catch (Exception)
             {
+                throw;
             }
-            return null;
         }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
 
             // The input stream stays open across both the printer send and the file write, though
             // only the parse reads from it.
-            using (FileStream fileInputStream = new FileStream(inputFile.FullName, FileMode.Open))
+            using (FileStream fileInputStream = new FileStream(inputFile.FullName, FileMode.Open, FileAccess.Read))
             {
                 ZebraCertificateInfo certificateInfo = CertificateParser.ParseCertificate(fileInputStream, alias, password);
 

@@ -52,8 +52,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
         public override string Description => new StringBuilder().Append("Sends a certificate file directly to a Zebra printer.  ").ToString();
 
         /// <summary>
-        /// Returns null instead of throwing when the printer argument is missing or cannot be
-        /// resolved.
+        /// Returns null when the printer argument is missing; a failure to resolve it is passed
+        /// on.
         /// </summary>
         private string GetConnectionString(ParsedArguments opts)
         {
@@ -62,7 +62,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 String printer = opts.GetOptionArgument(PRINTER_OPTION);
                 return GetConnectionFromArgs(opts, printer);
             }
-            catch (Exception) { return null; }
+            catch (Exception) { throw; }
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             VerboseFormatPrint("Accessing certificate file {0}\n", certificateFile.FullName);
             // The input file stays open for the whole command, so parsing happens once and the
             // same result feeds both the printer and the output file.
-            using (FileStream fis = new FileStream(certificateFile.FullName, FileMode.Open))
+            using (FileStream fis = new FileStream(certificateFile.FullName, FileMode.Open, FileAccess.Read))
             {
                 ZebraCertificateInfo certificateInfo = CertificateParser.ParseCertificate(fis, alias, password);
 

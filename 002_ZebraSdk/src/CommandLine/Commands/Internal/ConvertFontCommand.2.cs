@@ -65,7 +65,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
 
         /// <summary>
         /// A connection string decides the destination; if resolving the printer argument fails,
-        /// GetConnectionString returns null and the font silently goes to file or console instead.
+        /// GetConnectionString throws, and the font goes nowhere.
         /// </summary>
         public override void Run(ParsedArguments opts)
         {
@@ -93,9 +93,9 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 {
                     String outputFilePath = opts.GetOptionArgument(SAVE_OPTION);
                     VerboseFormatPrint("Saving font to file {0}\n", outputFilePath);
-                    // OpenOrCreate does not truncate, so a shorter result written over a longer
-                    // existing file leaves stale bytes at the end.
-                    outStream = new FileStream(outputFilePath, FileMode.OpenOrCreate);
+                    // Create truncates, so a shorter result written over a longer existing file
+                    // leaves no stale bytes at the end.
+                    outStream = new FileStream(outputFilePath, FileMode.Create);
                 }
                 else
                 {
@@ -117,8 +117,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             finally
             {
                 // On the console path the hex dump runs in the finally, so partial output is still
-                // printed after a conversion failure. The input stream is never disposed on this
-                // path.
+                // printed after a conversion failure. The input stream is disposed on this path
+                // too.
                 if (outStream is FileStream)
                 {
                     outStream.Dispose();
@@ -134,6 +134,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                         Console.Write(string.Concat(Array.ConvertAll(bytes, x => x.ToString("x2"))));
                     }
                 }
+                fontInput.Dispose();
             }
            
         }
@@ -204,6 +205,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
             return null;
@@ -215,7 +217,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             if (inputFile != null)
             {
                 VerboseFormatPrint("Reading from {0}\n", inputFile);
-                return new FileStream(inputFile, FileMode.Open);
+                return new FileStream(inputFile, FileMode.Open, FileAccess.Read);
             }
 
             VerbosePrint("Reading from Console in\n");

@@ -68,8 +68,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             // when DetermineTypeToSave looks at its extension.
             string fontType = DetermineTypeToSave(opts);
             Stream fontInput = GetFontInputStream(opts);
-            // A null here means "no printer". That covers both a missing printer option and a
-            // connection string that could not be built.
+            // A null here means "no printer option"; a connection string that could not be
+            // built fails the command.
             string connectionString = GetConnectionString(opts);
 
             // Without a printer, the output goes to the save file or to standard output.
@@ -141,6 +141,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                         Console.Write(string.Concat(Array.ConvertAll(readBytes, x => x.ToString("x2"))));
                     }
                 }
+                fontInput.Dispose();
             }
         }
 
@@ -194,8 +195,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 {
                     printerConnection.Close();
                 }
-                // The font stream is always disposed here, including when it is standard input.
-                // The output path never disposes fontInput.
+                // The font stream is always disposed here, including when it is standard input,
+                // as the output path does too.
                 fontInput.Dispose();
             }
         }
@@ -219,8 +220,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
         {
             if (opts.ContainsOption(PRINTER_OPTION))
             {
-                // Any failure to build the connection string is swallowed. The command then writes
-                // to the output stream as if no printer had been given.
+                // A failure to build the connection string is passed on, so the font is not
+                // written to the output stream instead.
                 try
                 {
                     string printerName = opts.GetOptionArgument(PRINTER_OPTION);
@@ -228,7 +229,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 }
                 catch (Exception)
                 {
-                    return null;
+                    throw;
                 }
             }
             return null;
@@ -243,7 +244,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             if (inputFilePath != null)
             {
                 VerboseFormatPrint("Reading from {0}\n", inputFilePath);
-                return new FileStream(inputFilePath, FileMode.Open);
+                return new FileStream(inputFilePath, FileMode.Open, FileAccess.Read);
             }
             else
             {

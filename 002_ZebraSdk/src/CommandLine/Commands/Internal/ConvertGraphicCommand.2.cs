@@ -56,19 +56,19 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal {
                 throw new ArgumentException("Must specify both width and height or neither.");
             }
             string remotePath = GetRemoteFilePath(opts);
-            // The output stream is created before the image file is checked, so a save path is
-            // created or truncated even when the image turns out to be missing.
-            Stream outputStream = GetOutputStream(opts);
+            // Argument 0 is the image path; the expected range of one argument is declared by
+            // ExpectedArgRange.
+            String filePath = opts.GetArg(GRAPHIC_FILE_INDEX);
+            // The output stream is created only for an existing image, so a missing image leaves
+            // an existing save file as it was.
+            Stream outputStream = new FileInfo(filePath).Exists ? GetOutputStream(opts) : null;
             try {
                 // Only a printer stream needs an explicit open; file and console streams are
                 // usable as returned.
                 if (outputStream is PrinterConnectionOutputStream) {
                     ((PrinterConnectionOutputStream)outputStream).OpenPrinterConnection();
                 }
-                // Argument 0 is the image path; the expected range of one argument is declared by
-                // ExpectedArgRange.
-                String filePath = opts.GetArg(GRAPHIC_FILE_INDEX);
-                if (new FileInfo(filePath).Exists) {
+                if (outputStream != null) {
                     VerbosePrint("Reading image file " + filePath);
                     ZebraImageI image = ZebraImageFactory.GetImage(filePath);
                     // A missing option becomes 0, and Int32.Parse throws FormatException or
@@ -90,10 +90,12 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal {
                     throw new ArgumentException("Image file " + filePath + " not found ");
                 }
             } finally {
-                // Only the printer stream is closed and disposed; a FileStream from the save
-                // option or the console stream is left open by this method.
+                // The printer stream and a FileStream from the save option are closed and
+                // disposed; the console stream is left open by this method.
                 if (outputStream is PrinterConnectionOutputStream) {
                     ((PrinterConnectionOutputStream)outputStream).ClosePrinterConnection();
+                    outputStream.Dispose();
+                } else if (outputStream is FileStream) {
                     outputStream.Dispose();
                 }
             }

@@ -54,11 +54,12 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             {
                 throw new ArgumentException("Must specify both width and height or neither.");
             }
-            // Both of these are resolved before the input file is checked. With the save option,
-            // the target file is already created or truncated even if the image turns out to be
-            // missing.
+            // The output is opened only for an existing image, so a missing image leaves an
+            // existing save file as it was.
             string sendFileName = GetRemoteFilePath(opts);
-            Stream outputStream = GetOutputStream(opts);
+            string inputPath = opts.GetArg(GRAPHIC_FILE_INDEX);
+            FileInfo file = new FileInfo(inputPath);
+            Stream outputStream = file.Exists ? GetOutputStream(opts) : null;
             try
             {
                 if (outputStream is PrinterConnectionOutputStream printerConnectionOutputStream)
@@ -68,8 +69,6 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                     printerConnectionOutputStream.OpenPrinterConnection();
                 }
 
-                string inputPath = opts.GetArg(GRAPHIC_FILE_INDEX);
-                FileInfo file = new FileInfo(inputPath);
                 if (file.Exists)
                 {
                     VerbosePrint("Reading image file " + inputPath);
@@ -101,12 +100,16 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             }
             finally
             {
-                // Only the printer stream is closed here. A save-file stream or standard output is
+                // The printer stream and a save-file stream are closed here. Standard output is
                 // left to the process to release.
                 if (outputStream is PrinterConnectionOutputStream printerConnectionOutputStream)
                 {
                     printerConnectionOutputStream.ClosePrinterConnection();
                     printerConnectionOutputStream.Dispose();
+                }
+                else if (outputStream is FileStream)
+                {
+                    outputStream.Dispose();
                 }
             }
         }

@@ -58,7 +58,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal {
                 string firmwareFileVersion = String.Empty;
                 // The file is opened only to read its embedded version and is closed again before
                 // the update, which reopens it by path.
-                using (FileStream fwFile = new FileStream(fwFilePath, FileMode.Open)) {
+                using (FileStream fwFile = new FileStream(fwFilePath, FileMode.Open, FileAccess.Read)) {
                     firmwareFileVersion = FirmwareUtil.ExtractFirmwareVersion(fwFile);
                 }
                 // The force option skips the version comparison, so an up-to-date printer is still

@@ -67,7 +67,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 string newFirmwareVersion = string.Empty;
                 // FileMode.Open throws if the firmware file does not exist; the stream is released
                 // before the update reopens the file by path.
-                using (FileStream fileStream = new FileStream(firmwareFile, FileMode.Open))
+                using (FileStream fileStream = new FileStream(firmwareFile, FileMode.Open, FileAccess.Read))
                 {
                     newFirmwareVersion = FirmwareUtil.ExtractFirmwareVersion(fileStream);
                 }

@@ -73,8 +73,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             // Read from printer profile file
             string file = opts.GetArg(BACKUP_FILE_INDEX);
             VerbosePrint("Reading backup file " + file);
-            // Argument order is connection first, then the backup file, although the usage line
-            // lists only the backup file.
+            // Argument order is connection first, then the backup file, as the usage line lists
+            // them.
             string connectionString = opts.GetArg(CONNECTION_ARG_INDEX);
             VerbosePrint("Loading backup onto printer at " + connectionString);
             // The verbose flag is passed down so the loader can report its own progress alongside
@@ -103,10 +103,10 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
         {
             get
             {
-                // The usage text omits the leading printer argument that Run reads at index 0 and
+                // The usage text names the leading printer argument that Run reads at index 0 and
                 // that every example supplies.
                 return GetDefaultHelpWithCustomUsage("usage: " + ZebraCommandConstants.CMD_PREFIX + " " + CommandName +
-                    " <backupFile> [<options>]\n");
+                    " <printer> <backupFile> [<options>]\n");
             }
         }
 

@@ -181,7 +181,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 {
                     switch (inputSource)
                     {
-                        // Standard input matches neither case, so it is not disposed here.
+                        // Standard input is read into a MemoryStream, so it is disposed here too.
                         case MemoryStream ms: inputSource.Dispose(); break;
                         case FileStream fs: inputSource.Dispose(); break;
                     }
@@ -221,7 +221,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 if (IsValidFile(inputArg))
                 {
                     VerbosePrint("Using file " + inputArg);
-                    inputSource = new FileStream(inputArg, FileMode.Open);
+                    inputSource = new FileStream(inputArg, FileMode.Open, FileAccess.Read);
                 }
                 // If not just return the raw data
                 else
@@ -238,7 +238,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 {
                     throw new System.IO.IOException("No data to read from standard in.");
                 }
-                inputSource = Console.OpenStandardInput();
+                // Read through Console.In: its peek has already taken the first bytes off the raw input.
+                inputSource = new MemoryStream(Encoding.UTF8.GetBytes(Console.In.ReadToEnd()));
             }
 
             return inputSource;

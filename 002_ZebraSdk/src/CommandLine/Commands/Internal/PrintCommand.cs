@@ -155,7 +155,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
 				if (IsValidFile(possibleFileOrData))
 				{
 					VerbosePrint("Using file " + possibleFileOrData);
-					return new FileStream(possibleFileOrData, FileMode.Open);
+					return new FileStream(possibleFileOrData, FileMode.Open, FileAccess.Read);
 				}
 				else
 				{

@@ -60,7 +60,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                     VerbosePrint("Sending data from file " + data);
                     // The file stream is opened here and handed to SendContents; nothing in this
                     // method disposes it.
-                    PrinterUtil.SendContents(GetConnectionFromArgs(opts, connection), new FileStream(data, FileMode.Open), GetEncoding(opts));
+                    PrinterUtil.SendContents(GetConnectionFromArgs(opts, connection), new FileStream(data, FileMode.Open, FileAccess.Read), GetEncoding(opts));
                 }
                 else
                 {

@@ -71,7 +71,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
 					VerbosePrint("Sending data from file " + fileOrDataInput);
 					// The file stream is handed to SendContents, and this method keeps no
 					// reference to it.
-					PrinterUtil.SendContents(GetConnectionFromArgs(opts, connectionArg), new FileStream(fileOrDataInput, FileMode.Open), GetEncoding(opts));
+					PrinterUtil.SendContents(GetConnectionFromArgs(opts, connectionArg), new FileStream(fileOrDataInput, FileMode.Open, FileAccess.Read), GetEncoding(opts));
 				}
 				else
 				{

@@ -89,12 +89,11 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                         VerbosePrint("Reading from Console in");
                         // Only one line is read from the console, so multi-line JSON on standard
                         // input is cut at the first line break. If standard input is already at
-                        // its end, ReadLine returns null and GetBytes throws.
-                        byte[] encoded = Encoding.UTF8.GetBytes(Console.ReadLine());
-                        // The line is encoded as UTF-8 and then decoded with the chosen encoding,
-                        // so any encoding other than UTF-8 can change non-ASCII characters before
-                        // they are sent.
-                        SendJsonOperation send = new SendJsonOperation(printer.Connection, printer.PrinterControlLanguage, Encoding.GetEncoding(GetEncoding(opts)).GetString(encoded));
+                        // its end, ReadLine returns null.
+                        // The line is decoded from the bytes of standard input with the chosen
+                        // encoding, as a file is.
+                        string line = new StreamReader(Console.OpenStandardInput(), Encoding.GetEncoding(GetEncoding(opts))).ReadLine();
+                        SendJsonOperation send = new SendJsonOperation(printer.Connection, printer.PrinterControlLanguage, line);
                         ExecuteAndCheckResponse(opts, send);
                     }
                 }

@@ -98,11 +98,10 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                     {
                         VerbosePrint("Reading from Console in");
 
-                        // The console line is encoded as UTF-8 and then decoded with the chosen
-                        // encoding, so a non-UTF-8 encoding reinterprets the UTF-8 bytes of the
-                        // line.
-                        byte[] source = Encoding.UTF8.GetBytes(Console.ReadLine());
-                        SendJsonOperation send = new SendJsonOperation(zebraPrinter.Connection, zebraPrinter.PrinterControlLanguage, Encoding.GetEncoding(GetEncoding(opts)).GetString(source));
+                        // The line is decoded from the bytes of standard input with the chosen
+                        // encoding, as a file is.
+                        string source = new StreamReader(Console.OpenStandardInput(), Encoding.GetEncoding(GetEncoding(opts))).ReadLine();
+                        SendJsonOperation send = new SendJsonOperation(zebraPrinter.Connection, zebraPrinter.PrinterControlLanguage, source);
                         ExecuteAndCheckResponse(opts, send);
                     }
                 }

@@ -72,7 +72,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             Stream output = null;
             try
             {
-                using (FileStream fileStream = new FileStream(opts.GetArg(XML_CSV_FILE_INDEX), FileMode.Open))
+                using (FileStream fileStream = new FileStream(opts.GetArg(XML_CSV_FILE_INDEX), FileMode.Open, FileAccess.Read))
                 {
                     // The output is opened after the data file, so a data file that cannot be
                     // opened leaves no empty output file behind.
@@ -101,7 +101,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             Stream output = null;
             try
             {
-                using (FileStream fileStream = new FileStream(opts.GetArg(XML_CSV_FILE_INDEX), FileMode.Open))
+                using (FileStream fileStream = new FileStream(opts.GetArg(XML_CSV_FILE_INDEX), FileMode.Open, FileAccess.Read))
                 {
                     output = GetOutputStream(opts);
                     XmlPrinter.Print(fileStream, opts.GetArg(TEMPLATE_ARG_INDEX), "1", output);

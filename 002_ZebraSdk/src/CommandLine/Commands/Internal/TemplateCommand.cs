@@ -68,7 +68,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             Stream stream = null;
             try
             {
-                using (FileStream source = new FileStream(opts.GetArg(XML_CSV_FILE_INDEX), FileMode.Open))
+                using (FileStream source = new FileStream(opts.GetArg(XML_CSV_FILE_INDEX), FileMode.Open, FileAccess.Read))
                 {
                     stream = GetOutputStream(opts);
                     // The template is filled from the data using the same fixed "1" argument as
@@ -92,7 +92,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             Stream stream = null;
             try
             {
-                using (FileStream source = new FileStream(opts.GetArg(XML_CSV_FILE_INDEX), FileMode.Open))
+                using (FileStream source = new FileStream(opts.GetArg(XML_CSV_FILE_INDEX), FileMode.Open, FileAccess.Read))
                 {
                     stream = GetOutputStream(opts);
                     XmlPrinter.Print(source, opts.GetArg(TEMPLATE_ARG_INDEX), "1", stream);
