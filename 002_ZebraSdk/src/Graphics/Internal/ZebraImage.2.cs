@@ -306,7 +306,7 @@ namespace Zebra.Sdk.Graphics.Internal
 
                         updatedByte = new BitArray(new byte[] { destinationBytes[destinationByteToUpdate] });
                         // Update the destination.
-                        updatedByte.Set(7 - (pixelNum % 8), Convert.ToBoolean(ditheredByte));  // MSB, so index from the 'left'.
+                        updatedByte.Set(7 - (pixelNum % 8), !Convert.ToBoolean(ditheredByte));  // MSB, so index from the 'left'.
                         updatedByte.CopyTo(destinationBytes, destinationByteToUpdate);
                     }
                 }

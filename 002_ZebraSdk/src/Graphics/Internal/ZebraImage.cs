@@ -239,8 +239,8 @@ namespace Zebra.Sdk.Graphics.Internal
                         int arrayIndex = (row * data.Stride) + (column / 8);
                         bits = new BitArray(new byte[] { imageBits[arrayIndex] });
 
-                        // Unlike GrfToPng, the bit is copied without inversion.
-                        bits.Set(7 - (column % 8), Convert.ToBoolean(srcBit));
+                        // As in GrfToPng, a set (black) bit becomes palette index 0, which is black.
+                        bits.Set(7 - (column % 8), !Convert.ToBoolean(srcBit));
                         bits.CopyTo(imageBits, arrayIndex);
                     }
                 }
