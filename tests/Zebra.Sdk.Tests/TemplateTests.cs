@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Text;
 using System.Xml;
 using Xunit;
@@ -100,30 +99,6 @@ namespace Zebra.Sdk.Tests
             MemoryStream output = new MemoryStream();
             print(output);
             return Encoding.UTF8.GetString(output.ToArray());
-        }
-    }
-
-    /// <summary>
-    /// A file no one may write to, not even root: read-only and, where the file system has it, the
-    /// immutable attribute.
-    /// </summary>
-    internal static class ReadOnlyFile
-    {
-        /// <summary>
-        /// Returns what <paramref name="action"/> returns, run while <paramref name="path"/> is read-only.
-        /// </summary>
-        public static T While<T>(string path, Func<T> action)
-        {
-            File.SetAttributes(path, FileAttributes.ReadOnly);
-            Process.Start("chattr", new[] { "+i", path }).WaitForExit();
-            try
-            {
-                return action();
-            }
-            finally
-            {
-                Process.Start("chattr", new[] { "-i", path }).WaitForExit();
-            }
         }
     }
 }

@@ -221,4 +221,28 @@ namespace Zebra.Sdk.Tests
             return port;
         }
     }
+
+    /// <summary>
+    /// A file no one may write to, not even root: read-only and, where the file system has it, the
+    /// immutable attribute.
+    /// </summary>
+    internal static class ReadOnlyFile
+    {
+        /// <summary>
+        /// Returns what <paramref name="action"/> returns, run while <paramref name="path"/> is read-only.
+        /// </summary>
+        public static T While<T>(string path, Func<T> action)
+        {
+            File.SetAttributes(path, FileAttributes.ReadOnly);
+            Process.Start("chattr", new[] { "+i", path }).WaitForExit();
+            try
+            {
+                return action();
+            }
+            finally
+            {
+                Process.Start("chattr", new[] { "-i", path }).WaitForExit();
+            }
+        }
+    }
 }
