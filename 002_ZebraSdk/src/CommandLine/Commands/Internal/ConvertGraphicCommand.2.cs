@@ -56,19 +56,19 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal {
                 throw new ArgumentException("Must specify both width and height or neither.");
             }
             string remotePath = GetRemoteFilePath(opts);
-            // Argument 0 is the image path; the expected range of one argument is declared by
-            // ExpectedArgRange.
-            String filePath = opts.GetArg(GRAPHIC_FILE_INDEX);
             // The output stream is created only for an existing image, so a missing image leaves
             // an existing save file as it was.
-            Stream outputStream = new FileInfo(filePath).Exists ? GetOutputStream(opts) : null;
+            Stream outputStream = new FileInfo(opts.GetArg(GRAPHIC_FILE_INDEX)).Exists ? GetOutputStream(opts) : null;
             try {
                 // Only a printer stream needs an explicit open; file and console streams are
                 // usable as returned.
                 if (outputStream is PrinterConnectionOutputStream) {
                     ((PrinterConnectionOutputStream)outputStream).OpenPrinterConnection();
                 }
-                if (outputStream != null) {
+                // Argument 0 is the image path; the expected range of one argument is declared by
+                // ExpectedArgRange.
+                String filePath = opts.GetArg(GRAPHIC_FILE_INDEX);
+                if (new FileInfo(filePath).Exists) {
                     VerbosePrint("Reading image file " + filePath);
                     ZebraImageI image = ZebraImageFactory.GetImage(filePath);
                     // A missing option becomes 0, and Int32.Parse throws FormatException or

@@ -57,9 +57,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             // The output is opened only for an existing image, so a missing image leaves an
             // existing save file as it was.
             string sendFileName = GetRemoteFilePath(opts);
-            string inputPath = opts.GetArg(GRAPHIC_FILE_INDEX);
-            FileInfo file = new FileInfo(inputPath);
-            Stream outputStream = file.Exists ? GetOutputStream(opts) : null;
+            Stream outputStream = File.Exists(opts.GetArg(GRAPHIC_FILE_INDEX)) ? GetOutputStream(opts) : null;
             try
             {
                 if (outputStream is PrinterConnectionOutputStream printerConnectionOutputStream)
@@ -69,6 +67,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                     printerConnectionOutputStream.OpenPrinterConnection();
                 }
 
+                string inputPath = opts.GetArg(GRAPHIC_FILE_INDEX);
+                FileInfo file = new FileInfo(inputPath);
                 if (file.Exists)
                 {
                     VerbosePrint("Reading image file " + inputPath);
